@@ -1,0 +1,8 @@
+using UnityEngine;
+
+/// <summary>
+/// Uses EnemyMelee behaviour unchanged.
+/// </summary>
+public class EnemyNaginata : EnemyMelee
+{
+}

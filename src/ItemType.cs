@@ -1,0 +1,7 @@
+public enum ItemType
+{
+    /// <summary>
+    /// Total counts the real types and is not itself an item.
+    /// </summary>
+    Red, Blue, Purple, Total
+}
