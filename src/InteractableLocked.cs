@@ -44,7 +44,7 @@ public class InteractableLocked : Interactable
             }
             else
             {
-                StoryManager.Instance.StartEvent(lockEvent);
+                StoryManager.Instance.StartEvent(lockEvent, null);
             }
 
             // wait for the event to finalize

@@ -115,7 +115,7 @@ public class PlayerCombatant : Combatant {
         AudioManager.Instance.PlayAmbience("HeartbeatLOOP90bpm");
       }
       else {
-        AudioManager.Instance.PlayAmbience();
+        AudioManager.Instance.PlayAmbience("");
       }
     }
   }
