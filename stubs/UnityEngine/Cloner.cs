@@ -66,7 +66,7 @@ namespace UnityEngine
             foreach (var c in original.m_Components)
             {
                 if (c is Transform || c.m_Destroyed) continue;
-                var cc = (Component)Activator.CreateInstance(c.GetType());
+                var cc = (Component)Activator.CreateInstance(c.GetType(), true);
                 go.AttachComponent(cc);
                 map[c] = cc;
                 pairs.Add(new KeyValuePair<Component, Component>(c, cc));
@@ -129,11 +129,17 @@ namespace UnityEngine
                 foreach (var item in (IList)value) list.Add(Remap(item, map, depth + 1));
                 return list;
             }
+            if (value is IDictionary dict)
+            {
+                var copy = (IDictionary)Activator.CreateInstance(type);
+                foreach (DictionaryEntry e in dict) copy[Remap(e.Key, map, depth + 1)] = Remap(e.Value, map, depth + 1);
+                return copy;
+            }
             if (type.IsValueType || !type.IsSerializable) return value;
             var obj = RuntimeHelpers.GetUninitializedObject(type);
             for (var t = type; t != null && t != typeof(object); t = t.BaseType)
                 foreach (var f in t.GetFields(Fields))
-                    f.SetValue(obj, Remap(f.GetValue(value), map, depth + 1));
+                    if (!f.IsNotSerialized) f.SetValue(obj, Remap(f.GetValue(value), map, depth + 1));
             return obj;
         }
     }

@@ -155,7 +155,7 @@ namespace UnityEngine
 
         public Component AddComponent(Type type)
         {
-            var c = (Component)Activator.CreateInstance(type);
+            var c = (Component)Activator.CreateInstance(type, true);
             AttachComponent(c);
             Engine.ComponentAdded(c);
             return c;

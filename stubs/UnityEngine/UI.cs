@@ -6,22 +6,68 @@ using UnityEngine.EventSystems;
 
 namespace UnityEngine.Events
 {
+    /// <summary>A call set up in the scene: a method of an object, with an optional object argument.
+    /// Being data, it follows Instantiate, which points it at the copy.</summary>
     [Serializable]
-    public class UnityEvent
+    public class PersistentCall
     {
-        readonly List<Action> m_Calls = new List<Action>();
-        public void AddListener(Action call) { m_Calls.Add(call); }
-        public void RemoveAllListeners() { m_Calls.Clear(); }
-        public void Invoke() { foreach (var c in m_Calls.ToArray()) c(); }
+        public Object target;
+        public string methodName;
+        public Object argument;
+
+        internal void Invoke(object dynamicArg, bool hasDynamic)
+        {
+            if (target == null) return;
+            foreach (var m in target.GetType().GetMethods())
+            {
+                if (m.Name != methodName) continue;
+                var ps = m.GetParameters();
+                if (ps.Length == 0) { m.Invoke(target, null); return; }
+                if (ps.Length == 1 && argument != null && ps[0].ParameterType.IsInstanceOfType(argument)) { m.Invoke(target, new object[] { argument }); return; }
+                if (ps.Length == 1 && hasDynamic && argument == null) { m.Invoke(target, new[] { dynamicArg }); return; }
+            }
+            Debug.LogError("Method " + methodName + " not found on " + target.name);
+        }
     }
 
     [Serializable]
-    public class UnityEvent<T0>
+    public class UnityEventBase
     {
-        readonly List<Action<T0>> m_Calls = new List<Action<T0>>();
-        public void AddListener(Action<T0> call) { m_Calls.Add(call); }
-        public void RemoveAllListeners() { m_Calls.Clear(); }
-        public void Invoke(T0 arg) { foreach (var c in m_Calls.ToArray()) c(arg); }
+        public List<PersistentCall> persistentCalls = new List<PersistentCall>();
+
+        /// <summary>Host side: wires a call as the scene's inspector does.</summary>
+        public void AddPersistentListener(Object target, string methodName, Object argument = null)
+        {
+            persistentCalls.Add(new PersistentCall { target = target, methodName = methodName, argument = argument });
+        }
+    }
+
+    [Serializable]
+    public class UnityEvent : UnityEventBase
+    {
+        [NonSerialized] List<Action> m_Calls = new List<Action>();
+        public void AddListener(Action call) { (m_Calls ?? (m_Calls = new List<Action>())).Add(call); }
+        public void RemoveAllListeners() { m_Calls?.Clear(); }
+
+        public void Invoke()
+        {
+            foreach (var p in persistentCalls.ToArray()) p.Invoke(null, false);
+            if (m_Calls != null) foreach (var c in m_Calls.ToArray()) c();
+        }
+    }
+
+    [Serializable]
+    public class UnityEvent<T0> : UnityEventBase
+    {
+        [NonSerialized] List<Action<T0>> m_Calls = new List<Action<T0>>();
+        public void AddListener(Action<T0> call) { (m_Calls ?? (m_Calls = new List<Action<T0>>())).Add(call); }
+        public void RemoveAllListeners() { m_Calls?.Clear(); }
+
+        public void Invoke(T0 arg)
+        {
+            foreach (var p in persistentCalls.ToArray()) p.Invoke(arg, true);
+            if (m_Calls != null) foreach (var c in m_Calls.ToArray()) c(arg);
+        }
     }
 }
 
