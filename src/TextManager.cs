@@ -52,11 +52,11 @@ public class TextManager : MonoBehaviour
         }
         if (currentLanguage == Language.None)
         {
-            // Matches on lowercase names ("spanish"); the Unity system language name is
-            // capitalized and will not match, so detection relies on the store string.
+            // Matches on lowercase names, so "spanish" from the store and "Spanish" from the
+            // system both pick Spanish.
             for (int i = 0; i < (int)Language.Total; i++)
             {
-                if (systemLanguage.Contains(((Language)i).ToString().ToLower()))
+                if (systemLanguage.ToLower().Contains(((Language)i).ToString().ToLower()))
                 {
                     currentLanguage = (Language)i;
                     break;

@@ -1,0 +1,70 @@
+// Test helper: starts a scene through Player's builders and drives it as a player would.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using UnityEngine;
+
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
+
+public static class Game
+{
+    public static readonly List<string> Log = new List<string>();
+
+    /// <summary>A fresh engine with Player's scenes, a fresh save folder, and the first scene loaded.</summary>
+    public static void Start(string scene, string steamLanguage = null)
+    {
+        Engine.Reset();
+        Log.Clear();
+        Engine.Log = Log.Add;
+        TextManager.currentLanguage = TextManager.Language.None;
+        Environment.SetEnvironmentVariable("STEAM_LANGUAGE", steamLanguage);
+        var saves = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "game-tests", Guid.NewGuid().ToString("N"));
+        Environment.SetEnvironmentVariable("PERSISTENT_DATA_PATH", saves);
+        Scenes.RegisterAll();
+        Engine.LoadSceneNow(scene);
+    }
+
+    /// <summary>Loads a scene again on the same save folder, as a restart of Player does.</summary>
+    public static void Restart(string scene)
+    {
+        Engine.Reset();
+        Engine.Log = Log.Add;
+        TextManager.currentLanguage = TextManager.Language.None;
+        Scenes.RegisterAll();
+        Engine.LoadSceneNow(scene);
+    }
+
+    public static void Wait(float seconds) { Engine.Run(seconds); }
+
+    public static void Tap(KeyCode key)
+    {
+        Engine.SetKey(key, true);
+        Engine.Frame();
+        Engine.SetKey(key, false);
+        Engine.Frame();
+    }
+
+    public static string Screen(string filter = "") { return Program.ShowScreen(filter); }
+
+    public static string Scene { get { return UnityEngine.SceneManagement.SceneManager.GetActiveScene().name; } }
+
+    public static string Selected
+    {
+        get
+        {
+            var go = UnityEngine.EventSystems.EventSystem.current.currentSelectedGameObject;
+            return go == null ? null : go.name;
+        }
+    }
+
+    /// <summary>The object (active or not) at the end of the path (names joined with '/').</summary>
+    public static GameObject Find(string path)
+    {
+        foreach (var root in Engine.RootObjects)
+            foreach (var t in root.GetComponentsInChildren<Transform>(true))
+                if (Path(t).EndsWith(path)) return t.gameObject;
+        return null;
+    }
+
+    static string Path(Transform t) { return t.parent == null ? t.name : Path(t.parent) + "/" + t.name; }
+}
