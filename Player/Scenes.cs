@@ -15,6 +15,7 @@ public static partial class Scenes
         Engine.RegisterScene("MainMenu", MainMenu);
         Engine.RegisterScene("LoadingScreen", LoadingScreen);
         Engine.RegisterScene("Credits", Credits);
+        RegisterGame();
     }
 
     /// <summary>Every binding the code reads, with a key and a joystick button or axis.</summary>
@@ -44,7 +45,7 @@ public static partial class Scenes
     {
         "BambooHit", "Load", "SelectionChange", "SavePoint", "SwordCut", "SwordClash", "SwingSmooth", "ArrowHit",
         "ArrowWound", "BowShot", "Shot", "Explosion", "SheatheKatana", "UnsheatheKatana", "Pick", "Death",
-        "DoorOpen", "Teleport", "Pain", "Heal", "GrassStep", "DirtStep", "StoneStep", "WoodStep", "WaterStep",
+        "DoorOpen", "Heal", "Grunt",
     };
 
     /// <summary>The managers every scene holds: text, input, audio, graphics, system and the event system.</summary>
@@ -69,6 +70,7 @@ public static partial class Scenes
             a.music = new List<AudioClip> { Clip("MainTheme", 60), Clip("Fight", 30), Clip("Exploration", 60), Clip("Boss", 30) };
             a.fx = new List<AudioClip>();
             foreach (var n in FxNames) a.fx.Add(Clip(n, 0.5f));
+            foreach (var n in System.Enum.GetNames(typeof(StepSoundManager.CellType))) a.fx.Add(Clip(n + "Step", 0.2f));
             a.ambience = new List<AudioClip> { Clip("HeartbeatLOOP90bpm", 1), Clip("Wind", 20), Clip("Rain", 20), Clip("Night", 20) };
         });
         Go("GraphicManager", managers).Add<GraphicManager>();

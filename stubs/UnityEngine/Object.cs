@@ -220,10 +220,12 @@ namespace UnityEngine
             return list.ToArray();
         }
 
+        /// <summary>Calls the method on every script of the object, disabled ones included, as Unity does.</summary>
         public void SendMessage(string methodName, object value = null)
         {
+            if (!activeInHierarchy) return;
             foreach (var c in m_Components.ToArray())
-                if (c is MonoBehaviour mb && !mb.m_Destroyed && mb.enabled)
+                if (c is MonoBehaviour mb && !mb.m_Destroyed)
                     Messages.Call(mb, methodName, value);
         }
     }
