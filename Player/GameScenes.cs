@@ -400,8 +400,8 @@ public static partial class Scenes
         var load = SaveLoadPanel(panel.transform);
         var exit = Go("Exit", panel.transform, default(Vector3), true).transform;
         Label(exit, "Question", "", "EXIT_QUESTION", new Vector3(0, 100));
-        Button(exit, "Yes", new Vector3(-100, 0), pause, "OnExitYes", null, "YES");
-        Button(exit, "No", new Vector3(100, 0), pause, "OnExitNo", null, "NO");
+        CancelTo(Button(exit, "Yes", new Vector3(-100, 0), pause, "OnExitYes", null, "YES"), pause);
+        CancelTo(Button(exit, "No", new Vector3(100, 0), pause, "OnExitNo", null, "NO"), pause);
         pause.inventory = inventory;
         pause.options = options;
         pause.load = load;

@@ -6,6 +6,7 @@ using UnityEngine.Audio;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using static Build;
+using Object = UnityEngine.Object;
 
 public static partial class Scenes
 {
@@ -140,9 +141,10 @@ public static partial class Scenes
 
         var exit = Go("Exit", root.transform, default(Vector3), true).transform;
         Label(exit, "Question", "", "EXIT_QUESTION", new Vector3(0, 100));
-        Button(exit, "Yes", new Vector3(-100, 0), menu, "OnExitYes", null, "YES");
-        Button(exit, "No", new Vector3(100, 0), menu, "OnExitNo", null, "NO");
+        CancelTo(Button(exit, "Yes", new Vector3(-100, 0), menu, "OnExitYes", null, "YES"), menu);
+        CancelTo(Button(exit, "No", new Vector3(100, 0), menu, "OnExitNo", null, "NO"), menu);
 
+        StoryUi(canvas);
         var fade = Img(canvas, "FadeIn");
         fade.color = Color.black;
         menu.menu = main.gameObject;
@@ -152,6 +154,12 @@ public static partial class Scenes
         menu.exit = exit.gameObject;
         menu.fadeIn = fade;
         MainCamera();
+    }
+
+    /// <summary>Wires Cancel on a button to the menu's OnCancel, as the scene's event trigger does.</summary>
+    public static void CancelTo(Component button, Object menu)
+    {
+        button.gameObject.Add<CancelTrigger>().onCancel.AddPersistentListener(menu, "OnCancel");
     }
 
     /// <summary>The save and load list: a slot template, a new-save slot and the three confirmations.</summary>
@@ -164,6 +172,7 @@ public static partial class Scenes
         var view = Go("Scroll View", panel.transform, default(Vector3), true);
         view.Add<ScrollRect>();
         var content = Go("Content", view.transform, default(Vector3), true).transform;
+        content.gameObject.Add<ListLayout>(l => l.spacing = 160);
         var slot = Go("Slot", content, new Vector3(0, 100), true);
         slot.Add<Image>();
         var slotButton = slot.Add<ButtonMultiTarget>();
@@ -206,7 +215,8 @@ public static partial class Scenes
         Button(panel.transform, "Graphics", new Vector3(300, 300), options, "OnGraphics", null, "GRAPHICS");
 
         var controls = Go("ControlsPanel", panel.transform, default(Vector3), true);
-        var list = Go("List", controls.transform, default(Vector3), true).transform;
+        var list = Go("List", controls.transform, new Vector3(0, 250), true).transform;
+        list.gameObject.Add<ListLayout>(l => l.spacing = 40);
         var action = Go("Action", list, new Vector3(0, 200), true);
         action.Add<Image>();
         var actionButton = action.Add<ButtonMultiTarget>();
@@ -235,8 +245,8 @@ public static partial class Scenes
         dropdown.captionText = Label(dropdownGo.transform, "Label");
         dropdown.onValueChanged.AddPersistentListener(options, "ApplySelectedResolution");
         options.graphicResolution = dropdown;
-        options.fullscreen = Toggle(graphics.transform, "Fullscreen", new Vector3(0, 0), options, "ApplySelectedResolution");
-        options.vSync = Toggle(graphics.transform, "VSync", new Vector3(0, -100), options, "ApplyVsync");
+        options.fullscreen = Toggle(graphics.transform, "Fullscreen", new Vector3(0, 0), options, "ApplySelectedResolution", true);
+        options.vSync = Toggle(graphics.transform, "VSync", new Vector3(0, -100), options, "ApplyVsync", true);
         graphics.SetActive(false);
         options.graphics = graphics;
         return panel;
@@ -275,7 +285,13 @@ public static partial class Scenes
         go.GetComponent<ScrollRect>().content = (RectTransform)content.transform;
         Img(content.transform, "Picture", picture);
         go.Add<Scrollbar>();
-        go.Add<ScrollViewControl>(s => s.useZoom = zoom);
+        go.Add<ScrollViewControl>(s =>
+        {
+            s.speed = 400;
+            s.useZoom = zoom;
+            s.usePivot = zoom;
+            s.flagScrolls.Add(new ScrollViewControl.FlagScroll { flag = "CROSSED_BRIDGE", pivot = new Vector2(1, 1) });
+        });
         go.SetActive(false);
         return go;
     }

@@ -17,6 +17,9 @@ public static class Game
         Log.Clear();
         Engine.Log = Log.Add;
         TextManager.currentLanguage = TextManager.Language.None;
+        DataManager.ClearAllData();
+        UnityEngine.Screen.SetResolution(1920, 1080, true);
+        QualitySettings.vSyncCount = 1;
         Environment.SetEnvironmentVariable("STEAM_LANGUAGE", steamLanguage);
         var saves = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "game-tests", Guid.NewGuid().ToString("N"));
         Environment.SetEnvironmentVariable("PERSISTENT_DATA_PATH", saves);
@@ -42,6 +45,13 @@ public static class Game
         Engine.Frame();
         Engine.SetKey(key, false);
         Engine.Frame();
+    }
+
+    /// <summary>A key press, then a pause long enough for the menus to take the next one.</summary>
+    public static void Press(KeyCode key)
+    {
+        Tap(key);
+        Wait(0.2f);
     }
 
     public static string Screen(string filter = "") { return Program.ShowScreen(filter); }

@@ -22,6 +22,8 @@ public class OptionsMenu : MonoBehaviour
 
     private GameObject currentPanel;
     private Resolution[] resolutions;
+    // For each drop-down option, the index of its resolution in Screen.resolutions.
+    private List<int> resolutionIndexes = new List<int>();
 
     private bool changeControlFrame;
 
@@ -62,12 +64,13 @@ public class OptionsMenu : MonoBehaviour
                 resolutionSet.Add(option);
                 Dropdown.OptionData optionData = new Dropdown.OptionData(option);
                 graphicResolutions.Add(optionData);
+                resolutionIndexes.Add(i);
             }
 
             // Only reached for the first entry of each size.
             if(resolution.width == Screen.currentResolution.width && resolution.height == Screen.currentResolution.height)
             {
-                currentResolutionIndex = i;
+                currentResolutionIndex = resolutionIndexes.Count - 1;
             }
         }
 
@@ -80,7 +83,7 @@ public class OptionsMenu : MonoBehaviour
         // current one and is applied to the screen.
         if (currentResolution > -1)
         {
-            graphicResolution.value = currentResolution;
+            graphicResolution.value = resolutionIndexes.IndexOf(currentResolution);
             ApplySelectedResolution();
         }
 
@@ -303,7 +306,7 @@ public class OptionsMenu : MonoBehaviour
 
     public void ApplySelectedResolution()
     {
-        GraphicManager.Instance.ApplyResolution(graphicResolution.value, fullscreen.isOn);
+        GraphicManager.Instance.ApplyResolution(resolutionIndexes[graphicResolution.value], fullscreen.isOn);
 
         PlayButtonSound();
     }
