@@ -58,13 +58,14 @@ public static partial class Scenes
         {
             name = name, isAnAttack = attack, windup = windup, cooldown = cooldown, loops = loops,
             displacement = attack ? new Vector3(0, -0.25f, 0) : Vector3.zero,
+            // Struck while idle the fighter takes the blow; while swinging, a blow against a swinging
+            // player is a clash, and its own blow hurts a player standing idle.
             defaultCollision = new Combatant.CollisionInfo
             {
-                enemyDamageReceived = attack ? 0.5f : 1, playerDamageReceived = attack ? 1 : 0,
-                enemyKnockback = 0.3f, playerKnockback = 0.3f
+                enemyDamageReceived = attack ? 0 : 1, enemyKnockback = 0.3f, playerKnockback = 0.3f
             },
             specificCollisions = attack
-                ? new[] { new Combatant.CollisionInfo { playerAttackName = "Defending", enemyKnockback = 0.2f, playerKnockback = 0.4f } }
+                ? new[] { new Combatant.CollisionInfo { playerAttackName = "Idle", playerDamageReceived = 1, playerKnockback = 0.4f } }
                 : new Combatant.CollisionInfo[0]
         };
     }

@@ -54,6 +54,9 @@ public static class Game
         Wait(0.2f);
     }
 
+    /// <summary>Whether a sound of that name has played.</summary>
+    public static bool Played(string clip) { return Log.Contains("[audio] " + clip); }
+
     public static string Screen(string filter = "") { return Program.ShowScreen(filter); }
 
     public static string Scene { get { return UnityEngine.SceneManagement.SceneManager.GetActiveScene().name; } }

@@ -88,6 +88,8 @@ namespace UnityEngine
             ErrorCount = 0;
             QuitRequested = false;
             FrameCount = 0;
+            Object.ResetIds();
+            Random.InitState(0);
             Time.Reset();
             Input.Reset();
             Physics2D.Reset();

@@ -17,6 +17,9 @@ namespace UnityEngine
 
         public int GetInstanceID() { return m_Id; }
 
+        /// <summary>Host side: numbers objects from the start again, so a reset engine repeats itself.</summary>
+        internal static void ResetIds() { s_NextId = 0; }
+
         /// <summary>A shallow copy under a new identity (Instantiate of an asset).</summary>
         internal Object Copy()
         {

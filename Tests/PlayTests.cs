@@ -1,0 +1,183 @@
+using System.Linq;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+public class PlayTests
+{
+    /// <summary>The exterior after its fade-in, with the player in control.</summary>
+    public static void Exterior()
+    {
+        Game.Start(Scenes.Exterior);
+        Game.Wait(1.5f);
+    }
+
+    static Vector3 PlayerAt { get { return PlayerMovement.Instance.transform.position; } }
+
+    public static void Hold(KeyCode key, float seconds)
+    {
+        Engine.SetKey(key, true);
+        Game.Wait(seconds);
+        Engine.SetKey(key, false);
+        Game.Wait(0.05f);
+    }
+
+    [Fact]
+    public void NewGameLoadsTheExteriorAndTheHudFadesInOnceTheTerrainHasLoaded()
+    {
+        Game.Start("MainMenu");
+        Game.Wait(0.3f);
+        Game.Press(KeyCode.Return);
+        Game.Wait(0.2f);
+        Assert.Equal(Scenes.Exterior, Game.Scene);
+        Assert.Contains("[scene] LoadingScreen", Game.Log);
+        var black = Game.Find("HUD/BlackScreen").GetComponent<Image>();
+        Assert.Equal(1f, black.canvasRenderer.GetAlpha());
+        Assert.Equal(0f, Time.timeScale);
+        Game.Wait(1.5f);
+        Assert.True(TerrainManager.Instance.IsFinishedLoading());
+        Assert.Equal(1f, Time.timeScale);
+        Assert.Equal(0f, black.canvasRenderer.GetAlpha());
+    }
+
+    [Fact]
+    public void ThePlayerWalksRunsDodgesAndSheathesWithStepsByGround()
+    {
+        Exterior();
+        var start = PlayerAt;
+        Hold(KeyCode.D, 0.5f);
+        float walked = PlayerAt.x - start.x;
+        Assert.InRange(walked, 1.1f, 1.6f);
+        Assert.Equal(PlayerAt.x, Mathf.Round(PlayerAt.x * 100) / 100, 4);
+        Assert.True(Game.Played("DirtStep"));
+
+        float energy = PlayerCombatant.Instance.Energy;
+        start = PlayerAt;
+        Engine.SetKey(KeyCode.Space, true);
+        Hold(KeyCode.S, 0.5f);
+        Engine.SetKey(KeyCode.Space, false);
+        Assert.True(PlayerCombatant.Instance.Energy < energy);
+        Assert.True(start.y - PlayerAt.y > walked);
+
+        Game.Wait(1);
+        start = PlayerAt;
+        Game.Tap(KeyCode.Space);
+        Assert.True(PlayerMovement.Instance.dodging);
+        Game.Wait(0.1f);
+        Assert.Contains(Engine.RootObjects, o => o.name == "AfterImage(Clone)");
+        Game.Wait(0.3f);
+        Assert.False(PlayerMovement.Instance.dodging);
+        Assert.True(Vector3.Distance(start, PlayerAt) > 0.5f);
+
+        Assert.True(PlayerMovement.Instance.sheathe);
+        Game.Tap(KeyCode.Q);
+        Assert.False(PlayerMovement.Instance.sheathe);
+        Assert.True(Game.Played("UnsheatheKatana"));
+    }
+
+    /// <summary>Puts the player beside a fighter, facing it, as a test may.</summary>
+    public static void PlaceBeside(Component target, Vector3 offset)
+    {
+        PlayerMovement.Instance.transform.position = target.transform.position + offset;
+        PlayerMovement.Instance.LookAt(-offset, true);
+        Game.Wait(0.05f);
+    }
+
+    /// <summary>A gesture on the combat stick: each direction held for a frame, then released.</summary>
+    public static void Gesture(params Vector2[] directions)
+    {
+        foreach (var d in directions)
+        {
+            Engine.SetAxis("CombatX", d.x);
+            Engine.SetAxis("CombatY", d.y);
+            Engine.Frame();
+        }
+        Engine.SetAxis("CombatX", 0);
+        Engine.SetAxis("CombatY", 0);
+    }
+
+    static readonly Vector2 Right = new Vector2(1, 0), Up = new Vector2(0, 1), Left = new Vector2(-1, 0), Down = new Vector2(0, -1);
+
+    [Fact]
+    public void GesturesStrikeByPatternAndTheStanceTablesHurtTheEnemyAndWearTheBlade()
+    {
+        Exterior();
+        var bandit = GameObjectNamed("Bandit").GetComponent<EnemyMelee>();
+        PlaceBeside(bandit, new Vector3(-0.6f, 0));
+        Gesture(Right, Up, Left);
+        Game.Wait(0.5f);
+        Assert.True(Game.Played("SwingSmooth"));
+        Assert.True(bandit.Health <= 70.01f);
+        Assert.Equal(99f, PlayerCombatant.Instance.KatanaDurability, 0);
+        Assert.True(PlayerCombatant.Instance.Energy < 100);
+
+        Engine.SetKey(KeyCode.Space, true);
+        Hold(KeyCode.A, 3.3f);
+        Engine.SetKey(KeyCode.Space, false);
+        Assert.True(PlayerCombatant.Instance.Energy < 10);
+        PlaceBeside(bandit, new Vector3(-0.6f, 0));
+        float health = bandit.Health;
+        Gesture(Right, Up, Left);
+        Game.Wait(0.3f);
+        Assert.Equal(health, bandit.Health);
+
+        // A blow that meets the enemy's own swing is a clash, so the charged blow is tried again.
+        float dealt = 0;
+        for (int attempt = 0; attempt < 4 && dealt <= 0; attempt++)
+        {
+            Game.Wait(2);
+            PlaceBeside(bandit, new Vector3(-0.6f, 0));
+            Gesture(Left, Down);
+            Engine.SetAxis("CombatY", -1);
+            Game.Wait(1.2f);
+            Assert.Equal("Charge", PlayerCombatant.Instance.GetCurrentStance());
+            PlaceBeside(bandit, new Vector3(-0.6f, 0));
+            health = bandit.Health;
+            Gesture(Right);
+            Game.Wait(0.5f);
+            dealt = health - bandit.Health;
+        }
+        Assert.True(dealt > 59, "a charged blow strikes twice as hard");
+    }
+
+    [Fact]
+    public void AnEnemyStrikeHurtsThePlayerUnlessHeBlocksAndLockPicksATarget()
+    {
+        Exterior();
+        var bandit = GameObjectNamed("Bandit").GetComponent<EnemyMelee>();
+        PlaceBeside(bandit, new Vector3(0, -0.7f));
+        for (int i = 0; i < 300 && PlayerCombatant.Instance.Health >= 100; i++) Engine.Frame();
+        Assert.True(PlayerCombatant.Instance.Health < 100);
+
+        Game.Tap(KeyCode.Tab);
+        Game.Wait(0.1f);
+        var first = PlayerMovement.Instance.selectedEne;
+        Assert.NotNull(first);
+        Game.Tap(KeyCode.R);
+        Game.Wait(0.1f);
+        Assert.NotNull(PlayerMovement.Instance.selectedEne);
+        Assert.NotEqual(first, PlayerMovement.Instance.selectedEne);
+        Game.Tap(KeyCode.Tab);
+
+        Game.Tap(KeyCode.Q);
+        Game.Wait(1.1f);
+        float health = PlayerCombatant.Instance.Health, energy = PlayerCombatant.Instance.Energy;
+        Engine.SetKey(KeyCode.LeftShift, true);
+        PlaceBeside(bandit, new Vector3(0, -0.7f));
+        for (int i = 0; i < 600 && PlayerCombatant.Instance.Energy >= energy && PlayerCombatant.Instance.Health >= health; i++)
+        {
+            Engine.SetMouse(Camera.main.WorldToScreenPoint(bandit.transform.position));
+            Engine.Frame();
+            Assert.True(PlayerMovement.Instance.defending || PlayerCombatant.Instance.IsKnockedBack());
+        }
+        Engine.SetKey(KeyCode.LeftShift, false);
+        Assert.True(PlayerCombatant.Instance.Energy < energy);
+        Assert.Equal(health, PlayerCombatant.Instance.Health);
+
+    }
+
+    public static GameObject GameObjectNamed(string name)
+    {
+        return Game.Find(name);
+    }
+}
