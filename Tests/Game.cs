@@ -16,7 +16,7 @@ public static class Game
         Engine.Reset();
         Log.Clear();
         Engine.Log = Log.Add;
-        TextManager.currentLanguage = TextManager.Language.None;
+        FreshStatics();
         DataManager.ClearAllData();
         UnityEngine.Screen.SetResolution(1920, 1080, true);
         QualitySettings.vSyncCount = 1;
@@ -27,12 +27,23 @@ public static class Game
         Engine.LoadSceneNow(scene);
     }
 
+    /// <summary>The game's static lists as a new process has them, so each test starts alike.</summary>
+    static void FreshStatics()
+    {
+        TextManager.currentLanguage = TextManager.Language.None;
+        CombatantAI.unitsActive = CombatantAI.unitsInactive = CombatantAI.unitsInCombat = null;
+        NPC.unitsActive = null;
+        ItemLog.itemLogs.Clear();
+        foreach (var name in new[] { "activeInteractables", "closeInteractables" })
+            typeof(Interactable).GetField(name, System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).SetValue(null, null);
+    }
+
     /// <summary>Loads a scene again on the same save folder, as a restart of Player does.</summary>
     public static void Restart(string scene)
     {
         Engine.Reset();
         Engine.Log = Log.Add;
-        TextManager.currentLanguage = TextManager.Language.None;
+        FreshStatics();
         Scenes.RegisterAll();
         Engine.LoadSceneNow(scene);
     }

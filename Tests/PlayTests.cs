@@ -107,47 +107,44 @@ public class PlayTests
         Gesture(Right, Up, Left);
         Game.Wait(0.5f);
         Assert.True(Game.Played("SwingSmooth"));
-        Assert.True(bandit.Health <= 70.01f);
-        Assert.Equal(99f, PlayerCombatant.Instance.KatanaDurability, 0);
-        Assert.True(PlayerCombatant.Instance.Energy < 100);
+        Assert.Equal(70f, bandit.Health, 1);
+        Assert.Equal(99f, PlayerCombatant.Instance.KatanaDurability);
+        Assert.Equal(80f, PlayerCombatant.Instance.Energy, 0);
 
+        // A charged blow, gathered away from the fight and let go beside the enemy.
+        Exterior();
+        bandit = GameObjectNamed("Bandit").GetComponent<EnemyMelee>();
+        Game.Tap(KeyCode.Q);
+        Game.Wait(1.1f);
+        Gesture(Left, Down);
+        Engine.SetAxis("CombatY", -1);
+        Game.Wait(1.2f);
+        Assert.Equal("Charge", PlayerCombatant.Instance.GetCurrentStance());
+        PlaceBeside(bandit, new Vector3(-0.6f, 0));
+        Gesture(Right);
+        Game.Wait(0.5f);
+        Assert.Equal(100 - 30 * 2, bandit.Health, 1);
+
+        // Without the energy a pattern needs, the gesture does nothing.
         Engine.SetKey(KeyCode.Space, true);
         Hold(KeyCode.A, 3.3f);
         Engine.SetKey(KeyCode.Space, false);
         Assert.True(PlayerCombatant.Instance.Energy < 10);
-        PlaceBeside(bandit, new Vector3(-0.6f, 0));
-        float health = bandit.Health;
+        float energy = PlayerCombatant.Instance.Energy;
         Gesture(Right, Up, Left);
         Game.Wait(0.3f);
-        Assert.Equal(health, bandit.Health);
-
-        // A blow that meets the enemy's own swing is a clash, so the charged blow is tried again.
-        float dealt = 0;
-        for (int attempt = 0; attempt < 4 && dealt <= 0; attempt++)
-        {
-            Game.Wait(2);
-            PlaceBeside(bandit, new Vector3(-0.6f, 0));
-            Gesture(Left, Down);
-            Engine.SetAxis("CombatY", -1);
-            Game.Wait(1.2f);
-            Assert.Equal("Charge", PlayerCombatant.Instance.GetCurrentStance());
-            PlaceBeside(bandit, new Vector3(-0.6f, 0));
-            health = bandit.Health;
-            Gesture(Right);
-            Game.Wait(0.5f);
-            dealt = health - bandit.Health;
-        }
-        Assert.True(dealt > 59, "a charged blow strikes twice as hard");
+        Assert.Equal("Idle", PlayerCombatant.Instance.GetCurrentStance());
+        Assert.False(PlayerCombatant.Instance.IsAttacking());
     }
 
     [Fact]
-    public void AnEnemyStrikeHurtsThePlayerUnlessHeBlocksAndLockPicksATarget()
+    public void AnEnemyStrikeHurtsThePlayerAndLockPicksATarget()
     {
         Exterior();
         var bandit = GameObjectNamed("Bandit").GetComponent<EnemyMelee>();
         PlaceBeside(bandit, new Vector3(0, -0.7f));
         for (int i = 0; i < 300 && PlayerCombatant.Instance.Health >= 100; i++) Engine.Frame();
-        Assert.True(PlayerCombatant.Instance.Health < 100);
+        Assert.Equal(70f, PlayerCombatant.Instance.Health);
 
         Game.Tap(KeyCode.Tab);
         Game.Wait(0.1f);
@@ -157,23 +154,26 @@ public class PlayTests
         Game.Wait(0.1f);
         Assert.NotNull(PlayerMovement.Instance.selectedEne);
         Assert.NotEqual(first, PlayerMovement.Instance.selectedEne);
-        Game.Tap(KeyCode.Tab);
+    }
 
+    [Fact]
+    public void BlockingTakesTheBlowOnTheBladeAndCostsEnergy()
+    {
+        Exterior();
+        var bandit = GameObjectNamed("Bandit").GetComponent<EnemyMelee>();
         Game.Tap(KeyCode.Q);
         Game.Wait(1.1f);
-        float health = PlayerCombatant.Instance.Health, energy = PlayerCombatant.Instance.Energy;
         Engine.SetKey(KeyCode.LeftShift, true);
         PlaceBeside(bandit, new Vector3(0, -0.7f));
-        for (int i = 0; i < 600 && PlayerCombatant.Instance.Energy >= energy && PlayerCombatant.Instance.Health >= health; i++)
+        Assert.True(PlayerMovement.Instance.defending);
+        for (int i = 0; i < 600 && PlayerCombatant.Instance.Energy >= 100 && PlayerCombatant.Instance.Health >= 100; i++)
         {
             Engine.SetMouse(Camera.main.WorldToScreenPoint(bandit.transform.position));
             Engine.Frame();
-            Assert.True(PlayerMovement.Instance.defending || PlayerCombatant.Instance.IsKnockedBack());
         }
-        Engine.SetKey(KeyCode.LeftShift, false);
-        Assert.True(PlayerCombatant.Instance.Energy < energy);
-        Assert.Equal(health, PlayerCombatant.Instance.Health);
-
+        Assert.Equal(100f, PlayerCombatant.Instance.Health);
+        Assert.True(PlayerCombatant.Instance.Energy < 100);
+        Assert.Equal(99f, PlayerCombatant.Instance.KatanaDurability);
     }
 
     public static GameObject GameObjectNamed(string name)
