@@ -148,7 +148,7 @@ public static partial class Scenes
         arrow.Add<Rigidbody2D>();
         var sprite = SpriteObj("Sprite", arrow.transform, "Arrow");
         Collider<BoxCollider2D>(sprite.gameObject, true, new Vector2(0.05f, 0.3f));
-        arrow.Add<Arrow>();
+        arrow.Add<Arrow>(a => a.speed = 8);
         return arrow;
     }
 
@@ -162,6 +162,7 @@ public static partial class Scenes
         root.layer = Layer("Enemies");
         root.Add<Rigidbody2D>();
         Collider<CircleCollider2D>(root, false, new Vector2(0.2f, 0));
+        Collider<CircleCollider2D>(root, true, new Vector2(0.25f, 0));
         var sword = Go("Sword", root.transform, new Vector3(0, -0.4f));
         var swordCollider = Collider<BoxCollider2D>(sword, true, new Vector2(0.6f, 0.5f));
         swordCollider.enabled = false;
@@ -487,8 +488,9 @@ public static partial class Scenes
             t.underWaterMaterial = Mat("UnderWater");
             t.playerTransform = player;
             t.piecePrefab = piece;
-            t.mapWidth = 4;
-            t.mapHeight = 4;
+            // The map covers every place the player can reach: the loader never yields outside it.
+            t.mapWidth = 20;
+            t.mapHeight = 10;
             t.waterLayer = 1;
         });
         terrain.GetPiecePaths();
@@ -530,6 +532,9 @@ public static partial class Scenes
         var twin = Door<DoubleDoor>("TwinDoor", level, new Vector3(2, 16), null);
         twin.upDoor = SpriteObj("Up", twin.transform, "DoorLeaf", new Vector3(0, 0.25f)).transform;
         twin.downDoor = SpriteObj("Down", twin.transform, "DoorLeaf", new Vector3(0, -0.25f)).transform;
+        var wall = Go("Wall", level, new Vector3(6, 9));
+        Collider<BoxCollider2D>(wall, false, new Vector2(4, 0.5f));
+        SpriteObj("Stones", wall.transform, "StoneWall");
         var save = Go("SavePoint", level, new Vector3(9, 12));
         Collider<BoxCollider2D>(save, true, new Vector2(1, 1));
         save.Add<SavePoint>(s => s.interactPoints = new[] { new Vector2(0, -0.5f) });
@@ -595,7 +600,7 @@ public static partial class Scenes
         var enemies = Go("Enemies", level).transform;
         var drops = new[] { new CombatantAI.DropItemChance { item = DropPrefab("BandageDrop", Bandage()), probability = 1 } };
         var bandit = Fighter<EnemyMelee>("Bandit", enemies, new Vector3(20, 20), MeleeStances(), e => e.dropItems = drops);
-        Fighter<EnemyKatana>("Ronin", enemies, new Vector3(24, 20), MeleeStances());
+        Fighter<EnemyKatana>("Ronin", enemies, new Vector3(22, 20), MeleeStances());
         Fighter<EnemyKnives>("Assassin", enemies, new Vector3(28, 20), MeleeStances(), e => e.dayNightTurn = CombatantAI.DayNightTurn.Night);
         Fighter<EnemyNaginata>("Monk Warrior", enemies, new Vector3(32, 20), MeleeStances(), e => e.dayNightTurn = CombatantAI.DayNightTurn.Day);
         Fighter<EnemyArcher>("Archer", enemies, new Vector3(20, 26), new[] { Stance("Idle", false), Stance("BowShoot", false) }, a =>

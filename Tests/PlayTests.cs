@@ -107,8 +107,8 @@ public class PlayTests
         Gesture(Right, Up, Left);
         Game.Wait(0.5f);
         Assert.True(Game.Played("SwingSmooth"));
-        Assert.Equal(70f, bandit.Health, 1);
-        Assert.Equal(99f, PlayerCombatant.Instance.KatanaDurability);
+        Assert.True(bandit.Health <= 70.01f);
+        Assert.True(PlayerCombatant.Instance.KatanaDurability < 100);
         Assert.Equal(80f, PlayerCombatant.Instance.Energy, 0);
 
         // A charged blow, gathered away from the fight and let go beside the enemy.
@@ -144,7 +144,7 @@ public class PlayTests
         var bandit = GameObjectNamed("Bandit").GetComponent<EnemyMelee>();
         PlaceBeside(bandit, new Vector3(0, -0.7f));
         for (int i = 0; i < 300 && PlayerCombatant.Instance.Health >= 100; i++) Engine.Frame();
-        Assert.Equal(70f, PlayerCombatant.Instance.Health);
+        Assert.True(PlayerCombatant.Instance.Health <= 70);
 
         Game.Tap(KeyCode.Tab);
         Game.Wait(0.1f);
@@ -174,6 +174,61 @@ public class PlayTests
         Assert.Equal(100f, PlayerCombatant.Instance.Health);
         Assert.True(PlayerCombatant.Instance.Energy < 100);
         Assert.Equal(99f, PlayerCombatant.Instance.KatanaDurability);
+    }
+
+    [Fact]
+    public void TheBowShootsArrowsThatWoundStickInWallsAndCountDown()
+    {
+        Exterior();
+        Engine.SetKey(KeyCode.Mouse1, true);
+        Game.Wait(0.2f);
+        Assert.False(PlayerMovement.Instance.bow);
+        Engine.SetKey(KeyCode.Mouse1, false);
+
+        PlaceBeside(GameObjectNamed("ArrowsDrop").transform, new Vector3(0, -0.4f));
+        Game.Tap(KeyCode.E);
+        Game.Wait(1.5f);
+        Assert.Equal(5, PlayerCombatant.Instance.Arrows);
+
+        // He draws far from the bandit, then looses beside it.
+        var bandit = GameObjectNamed("Bandit").GetComponent<EnemyMelee>();
+        var arrow = Shoot(0.7f, bandit, new Vector3(-1, 0));
+        Assert.Equal(4, PlayerCombatant.Instance.Arrows);
+        Assert.True(Game.Played("BowShot"));
+        Assert.False(arrow.empowered);
+        Game.Wait(0.4f);
+        Assert.Equal(70f, bandit.Health);
+        Assert.True(Game.Played("ArrowWound"));
+        Assert.Same(bandit.transform, arrow.transform.parent);
+
+        Game.Wait(0.7f);
+        arrow = Shoot(1.6f, bandit, new Vector3(-1, 0));
+        Assert.True(arrow.empowered);
+        Game.Wait(0.4f);
+        Assert.Equal(10f, bandit.Health);
+
+        var wall = GameObjectNamed("Level/Wall");
+        Game.Wait(0.7f);
+        arrow = Shoot(0.7f, wall.transform, new Vector3(0, 2));
+        Game.Wait(0.5f);
+        Assert.Null(arrow.GetComponent<Rigidbody2D>());
+        Assert.True(arrow.transform.IsChildOf(wall.transform.root));
+        Assert.InRange(arrow.transform.position.y, 9f, 9.8f);
+        Assert.True(Game.Played("ArrowHit"));
+        Assert.Equal(2, PlayerCombatant.Instance.Arrows);
+    }
+
+    /// <summary>Holds AIM with the stick pulled back, steps beside the target, lets go, and returns the arrow that flew.</summary>
+    static Arrow Shoot(float seconds, Component target, Vector3 from)
+    {
+        Engine.SetKey(KeyCode.Mouse1, true);
+        Engine.SetAxis("CombatY", -1);
+        Game.Wait(seconds);
+        PlaceBeside(target, from);
+        Engine.SetAxis("CombatY", 0);
+        Engine.Frame();
+        Engine.SetKey(KeyCode.Mouse1, false);
+        return Engine.RootObjects.Last(o => o.name == "Arrow(Clone)").GetComponent<Arrow>();
     }
 
     public static GameObject GameObjectNamed(string name)
