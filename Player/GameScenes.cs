@@ -117,6 +117,8 @@ public static partial class Scenes
         var arrow = ArrowPrefab();
         combat.Add<PlayerCombatant>(p =>
         {
+            Set(p, "maxHealth", 200f);
+            p.baseDamage = 40;
             p.visualAnimators = new[] { body.GetComponent<Animator>(), cloth.GetComponent<Animator>() };
             p.stances = new Combatant.StanceInfo[0];
             p.arrow = arrow;
@@ -179,6 +181,7 @@ public static partial class Scenes
         return root.Add<T>(ai =>
         {
             ai.stances = stances;
+            ai.baseDamage = 20;
             ai.spriteAnimators = new[] { body.GetComponent<Animator>(), shadow.GetComponent<Animator>() };
             ai.dropItems = new CombatantAI.DropItemChance[0];
             init?.Invoke(ai);
@@ -600,10 +603,10 @@ public static partial class Scenes
         var enemies = Go("Enemies", level).transform;
         var drops = new[] { new CombatantAI.DropItemChance { item = DropPrefab("BandageDrop", Bandage()), probability = 1 } };
         var bandit = Fighter<EnemyMelee>("Bandit", enemies, new Vector3(20, 20), MeleeStances(), e => e.dropItems = drops);
-        Fighter<EnemyKatana>("Ronin", enemies, new Vector3(22, 20), MeleeStances());
-        Fighter<EnemyKnives>("Assassin", enemies, new Vector3(28, 20), MeleeStances(), e => e.dayNightTurn = CombatantAI.DayNightTurn.Night);
-        Fighter<EnemyNaginata>("Monk Warrior", enemies, new Vector3(32, 20), MeleeStances(), e => e.dayNightTurn = CombatantAI.DayNightTurn.Day);
-        Fighter<EnemyArcher>("Archer", enemies, new Vector3(20, 26), new[] { Stance("Idle", false), Stance("BowShoot", false) }, a =>
+        Fighter<EnemyKatana>("Ronin", enemies, new Vector3(26, 20), MeleeStances());
+        Fighter<EnemyKnives>("Assassin", enemies, new Vector3(32, 20), MeleeStances(), e => e.dayNightTurn = CombatantAI.DayNightTurn.Night);
+        Fighter<EnemyNaginata>("Monk Warrior", enemies, new Vector3(38, 20), MeleeStances(), e => e.dayNightTurn = CombatantAI.DayNightTurn.Day);
+        Fighter<EnemyArcher>("Archer", enemies, new Vector3(20, 40), new[] { Stance("Idle", false), Stance("BowShoot", false) }, a =>
         {
             a.arrow = ArrowPrefab();
             a.arrowOffset = new Vector3(0, -0.3f, 0);

@@ -107,7 +107,7 @@ public class PlayTests
         Gesture(Right, Up, Left);
         Game.Wait(0.5f);
         Assert.True(Game.Played("SwingSmooth"));
-        Assert.True(bandit.Health <= 70.01f);
+        Assert.True(bandit.Health <= 60.01f);
         Assert.True(PlayerCombatant.Instance.KatanaDurability < 100);
         Assert.Equal(80f, PlayerCombatant.Instance.Energy, 0);
 
@@ -123,7 +123,7 @@ public class PlayTests
         PlaceBeside(bandit, new Vector3(-0.6f, 0));
         Gesture(Right);
         Game.Wait(0.5f);
-        Assert.Equal(100 - 30 * 2, bandit.Health, 1);
+        Assert.Equal(100 - 40 * 2, bandit.Health, 1);
 
         // Without the energy a pattern needs, the gesture does nothing.
         Engine.SetKey(KeyCode.Space, true);
@@ -143,9 +143,11 @@ public class PlayTests
         Exterior();
         var bandit = GameObjectNamed("Bandit").GetComponent<EnemyMelee>();
         PlaceBeside(bandit, new Vector3(0, -0.7f));
-        for (int i = 0; i < 300 && PlayerCombatant.Instance.Health >= 100; i++) Engine.Frame();
-        Assert.True(PlayerCombatant.Instance.Health <= 70);
+        for (int i = 0; i < 300 && PlayerCombatant.Instance.Health >= 200; i++) Engine.Frame();
+        Assert.True(PlayerCombatant.Instance.Health < 200);
 
+        var ronin = GameObjectNamed("Ronin").transform;
+        PlayerMovement.Instance.transform.position = (bandit.transform.position + ronin.position) / 2;
         Game.Tap(KeyCode.Tab);
         Game.Wait(0.1f);
         var first = PlayerMovement.Instance.selectedEne;
@@ -166,12 +168,12 @@ public class PlayTests
         Engine.SetKey(KeyCode.LeftShift, true);
         PlaceBeside(bandit, new Vector3(0, -0.7f));
         Assert.True(PlayerMovement.Instance.defending);
-        for (int i = 0; i < 600 && PlayerCombatant.Instance.Energy >= 100 && PlayerCombatant.Instance.Health >= 100; i++)
+        for (int i = 0; i < 600 && PlayerCombatant.Instance.Energy >= 100 && PlayerCombatant.Instance.Health >= 200; i++)
         {
             Engine.SetMouse(Camera.main.WorldToScreenPoint(bandit.transform.position));
             Engine.Frame();
         }
-        Assert.Equal(100f, PlayerCombatant.Instance.Health);
+        Assert.Equal(200f, PlayerCombatant.Instance.Health);
         Assert.True(PlayerCombatant.Instance.Energy < 100);
         Assert.Equal(99f, PlayerCombatant.Instance.KatanaDurability);
     }
@@ -197,15 +199,16 @@ public class PlayTests
         Assert.True(Game.Played("BowShot"));
         Assert.False(arrow.empowered);
         Game.Wait(0.4f);
-        Assert.Equal(70f, bandit.Health);
+        Assert.Equal(60f, bandit.Health);
         Assert.True(Game.Played("ArrowWound"));
         Assert.Same(bandit.transform, arrow.transform.parent);
 
         Game.Wait(0.7f);
-        arrow = Shoot(1.6f, bandit, new Vector3(-1, 0));
+        var ronin = GameObjectNamed("Ronin").GetComponent<EnemyKatana>();
+        arrow = Shoot(1.6f, ronin, new Vector3(-1, 0));
         Assert.True(arrow.empowered);
         Game.Wait(0.4f);
-        Assert.Equal(10f, bandit.Health);
+        Assert.Equal(20f, ronin.Health);
 
         var wall = GameObjectNamed("Level/Wall");
         Game.Wait(0.7f);
