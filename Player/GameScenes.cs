@@ -193,6 +193,17 @@ public static partial class Scenes
         return new[] { Stance("Idle", false), Stance("Slash", true, 0.3f, 0.6f), Stance("Thrust", true, 0.2f, 0.5f) };
     }
 
+    /// <summary>A boss, with short spinning attacks.</summary>
+    static T BossFighter<T>(string name, Transform parent, Vector3 position, Action<T> init = null, params Combatant.StanceInfo[] extra) where T : Boss
+    {
+        return Fighter<T>(name, parent, position, BossStances(), b =>
+        {
+            b.specialAttackMinTime = 0.5f;
+            b.specialAttackMaxTime = 1;
+            init?.Invoke(b);
+        }, extra);
+    }
+
     static Combatant.StanceInfo[] BossStances()
     {
         return new[] { Stance("Idle", false), Stance("Slash", true, 0.3f, 0.6f), Stance("SlashVertical", true, 0.3f, 0.8f), Stance("Spin", true, 0.3f, 0.5f, true) };
@@ -203,6 +214,7 @@ public static partial class Scenes
         var bomb = Prefab(Go("Bomb"));
         bomb.Add<Rigidbody2D>();
         SpriteObj("Sprite", bomb.transform, "Bomb");
+        SpriteObj("Shadow", bomb.transform, "BombShadow");
         Collider<CircleCollider2D>(bomb, true, new Vector2(0.1f, 0));
         bomb.Add<Bomb>();
         return bomb;
@@ -619,13 +631,13 @@ public static partial class Scenes
         var banditDeath = bandit.gameObject.Add<StoryEvent>(e => { e.storyID = "BanditDown"; e.type = StoryEvent.EventType.OnDeath; e.flagSet = "BANDIT_DOWN"; e.interactPoints = new Vector2[0]; });
 
         var bosses = Go("Bosses", level).transform;
-        Fighter<BossArmor>("Armor", bosses, new Vector3(40, 30), BossStances());
-        Fighter<BossBombs>("Bomber", bosses, new Vector3(50, 30), BossStances(), b => b.bombPrefab = Bomb().GetComponent<Bomb>());
+        BossFighter<BossArmor>("Armor", bosses, new Vector3(40, 30));
+        BossFighter<BossBombs>("Bomber", bosses, new Vector3(50, 30), b => b.bombPrefab = Bomb().GetComponent<Bomb>());
         var counter = Stance("Counter", true, 0.1f, 0.5f);
-        Fighter<BossDKatana>("TwinBlade", bosses, new Vector3(60, 30), BossStances(), b => b.counter = counter, counter);
-        Fighter<BossFans>("Dancer", bosses, new Vector3(70, 30), BossStances(), b => b.fanBoomerang = Fan());
-        var shogun = Fighter<FinalBoss>("Shogun", bosses, new Vector3(80, 30), BossStances(), b => { b.flagNeeded = "BANDIT_DOWN"; b.attackIndexAfterRun = 2; });
-        shogun.gameObject.Add<StoryEvent>(e => { e.storyID = "Finale"; e.type = StoryEvent.EventType.OnDeath; e.flagNeeded = "BANDIT_DOWN"; e.interactPoints = new Vector2[0]; });
+        BossFighter<BossDKatana>("TwinBlade", bosses, new Vector3(60, 30), b => b.counter = counter, counter);
+        BossFighter<BossFans>("Dancer", bosses, new Vector3(70, 30), b => b.fanBoomerang = Fan());
+        var shogun = BossFighter<FinalBoss>("Shogun", bosses, new Vector3(80, 30), b => { b.flagNeeded = "CROSSED_BRIDGE"; b.attackIndexAfterRun = 2; });
+        shogun.gameObject.Add<StoryEvent>(e => { e.storyID = "Finale"; e.type = StoryEvent.EventType.OnDeath; e.flagNeeded = "CROSSED_BRIDGE"; e.interactPoints = new Vector2[0]; });
     }
 
     static void InteriorContent()

@@ -103,4 +103,118 @@ public class EnemyTests
         }
         Assert.Contains("Flee", states);
     }
+
+    [Fact]
+    public void EachBossWaitsFightsWithItsOwnMovesFallsAndIsExecuted()
+    {
+        foreach (var name in new[] { "Armor", "Bomber", "TwinBlade", "Dancer", "Shogun" })
+        {
+            Boss boss = null;
+            HashSet<string> states = null, moves = null, thrown = null;
+            bool fallenExecuted = false;
+            int fallenRecorded = 0;
+            // A fight the player loses is fought again from the start, as a player would.
+            for (int attempt = 0; attempt < 3 && (boss == null || !boss.dead); attempt++)
+            {
+                PlayTests.Exterior();
+                if (name == "Shogun")
+                {
+                    // The last boss waits for a flag: it appears once the player has crossed the bridge.
+                    Assert.False(Enemy(name).gameObject.activeSelf);
+                    PlayTests.PlaceBeside(PlayTests.GameObjectNamed("BridgeFlag").transform, Vector3.zero);
+                    Assert.Contains("CROSSED_BRIDGE", DataManager.Flags);
+                }
+                // Far bosses are switched off; one comes back on when the player is near, behind it.
+                boss = (Boss)Enemy(name);
+                PlayTests.PlaceBeside(boss, boss.transform.up * 6);
+                Game.Wait(1);
+                Assert.True(boss.gameObject.activeInHierarchy, name);
+                Assert.Equal("Wait", State(boss));
+                moves = new HashSet<string>();
+                thrown = new HashSet<string>();
+                PlayTests.PlaceBeside(boss, -boss.transform.up * 1.5f);
+                states = FightWatching(boss, 90, moves, thrown, out fallenExecuted, out fallenRecorded);
+            }
+            Assert.True(boss.dead, name + ": " + string.Join(",", states) + " player " + PlayerCombatant.Instance.Health + " boss " + boss.Health);
+            Assert.True(moves.Count + thrown.Count > 0, name);
+            if (name == "Bomber") Assert.Contains("Bomb(Clone)", thrown);
+            if (name == "Dancer") Assert.Contains("Fan(Clone)", thrown);
+
+            // Fallen, it is finished by a second blow once the execution delay has passed.
+            if (name == "Shogun")
+            {
+                // The last boss's fall starts the closing story, which ends in the credits.
+                for (int i = 0; i < 300 && !StoryManager.Instance.IsEventInProgress; i++) Engine.Frame();
+                for (int i = 0; i < 10 && Game.Scene != "Credits"; i++) { Game.Tap(KeyCode.Return); Game.Wait(1); }
+                Assert.Equal("Credits", Game.Scene);
+                continue;
+            }
+            var executed = typeof(Boss).GetField("executed", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic);
+            // The armor (unless its death is bland) and the bomber finish themselves as they fall;
+            // the others lie fallen until a second blow.
+            bool atOnce = boss is BossBombs || (boss is BossArmor && !boss.blandDeath);
+            Assert.Equal(atOnce, fallenExecuted);
+            for (int i = 0; i < 5 && !(bool)executed.GetValue(boss); i++)
+            {
+                Assert.Contains(boss.GetComponentsInChildren<Collider2D>(), c => c.enabled);
+                Game.Wait(1.6f);
+                PlayTests.PlaceBeside(boss, -boss.transform.up * 0.6f);
+                PlayTests.Gesture(new Vector2(0, -1), new Vector2(-1, 0), new Vector2(0, 1));
+                Game.Wait(0.5f);
+            }
+            Assert.True((bool)executed.GetValue(boss), name);
+            Assert.Equal(fallenRecorded + (atOnce ? 0 : 1), DataManager.EnemiesDead.Count);
+            Assert.All(boss.GetComponentsInChildren<Collider2D>(), c => Assert.False(c.enabled));
+        }
+    }
+
+    /// <summary>The fight above, also noting the boss's attack stances and what it throws.</summary>
+    static HashSet<string> FightWatching(Boss boss, float seconds, HashSet<string> moves, HashSet<string> thrown, out bool fallenExecuted, out int fallenRecorded)
+    {
+        var states = new HashSet<string> { State(boss) };
+        var watcher = boss.gameObject.AddComponent<Watcher>();
+        watcher.boss = boss;
+        watcher.moves = moves;
+        watcher.thrown = thrown;
+        // First the player steps in and out of reach, where a thrower shows its ranged moves (its
+        // state machine draws its chances anew on each change of state).
+        for (int i = 0; i < 1200 && (boss is BossBombs || boss is BossFans) && !PlayerCombatant.Instance.dead && thrown.Count == 0; i++)
+        {
+            float want = (i / 60) % 2 == 0 ? 3 : 1;
+            float d = Vector3.Distance(boss.transform.position, PlayerMovement.Instance.transform.position);
+            if (Mathf.Abs(d - want) > 0.8f)
+                PlayerMovement.Instance.transform.position = boss.transform.position + (PlayerMovement.Instance.transform.position - boss.transform.position).normalized * want;
+            Engine.Frame();
+        }
+        states.UnionWith(Fight(boss, seconds));
+        states.UnionWith(watcher.states);
+        fallenExecuted = watcher.fallenExecuted;
+        fallenRecorded = watcher.fallenRecorded;
+        Object.Destroy(watcher);
+        return states;
+    }
+
+    /// <summary>Test-only observer: notes the boss's states, stances, thrown objects and the moment it falls.</summary>
+    class Watcher : MonoBehaviour
+    {
+        public Boss boss;
+        public HashSet<string> moves, thrown, states = new HashSet<string>();
+        public bool fallen, fallenExecuted;
+        public int fallenRecorded;
+
+        void LateUpdate()
+        {
+            if (boss.dead && !fallen)
+            {
+                fallen = true;
+                fallenExecuted = (bool)typeof(Boss).GetField("executed", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(boss);
+                fallenRecorded = DataManager.EnemiesDead.Count;
+            }
+            states.Add(State(boss));
+            var stance = boss.GetCurrentStance();
+            if (stance != "Idle" && stance != "Stop") moves.Add(stance);
+            foreach (var o in Engine.RootObjects)
+                if (o.name == "Bomb(Clone)" || o.name == "Fan(Clone)") thrown.Add(o.name);
+        }
+    }
 }
