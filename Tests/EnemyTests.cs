@@ -45,6 +45,26 @@ public class EnemyTests
         return states;
     }
 
+    /// <summary>Swings at the enemy every so often without pressing home, so that it shows how it
+    /// defends, and records its states.</summary>
+    static HashSet<string> Spar(CombatantAI enemy, float seconds)
+    {
+        var states = new HashSet<string>();
+        for (float t = 0; t < seconds && !PlayerCombatant.Instance.dead; t += Time.FrameTime)
+        {
+            if (Vector3.Distance(enemy.transform.position, PlayerMovement.Instance.transform.position) > 1.6f)
+                PlayerMovement.Instance.transform.position = enemy.transform.position + (PlayerMovement.Instance.transform.position - enemy.transform.position).normalized * 1.0f;
+            if (Mathf.Repeat(t, 0.7f) < Time.FrameTime)
+            {
+                PlayerMovement.Instance.LookAt(enemy.transform.position - PlayerMovement.Instance.transform.position, true);
+                PlayTests.Gesture(new Vector2(1, 0), new Vector2(0, 1), new Vector2(-1, 0));
+            }
+            Engine.Frame();
+            states.Add(State(enemy));
+        }
+        return states;
+    }
+
     static CombatantAI Enemy(string name) { return PlayTests.GameObjectNamed(name).GetComponent<CombatantAI>(); }
 
     [Fact]
@@ -67,8 +87,9 @@ public class EnemyTests
             Assert.NotEqual(0, enemy.GetComponent<Rigidbody2D>().position.sqrMagnitude);
             var katana = enemy.spriteAnimators[0];
             if (enemy is EnemyKatana) Assert.True(katana.GetBool("Sheathe"));
-            PlayTests.PlaceBeside(enemy, -enemy.transform.up * 1.5f);
-            var states = Fight(enemy, 60);
+            PlayerMovement.Instance.transform.position = enemy.transform.position - enemy.transform.up * 2.5f;
+            var states = Spar(enemy, 8);
+            states.UnionWith(Fight(enemy, 60));
             if (enemy is EnemyKatana) Assert.True(states.Contains("Dead") || !katana.GetBool("Sheathe"));
             Assert.True(enemy.dead, name + " " + string.Join(",", states) + " player " + PlayerCombatant.Instance.Health + " enemy " + enemy.Health);
             Assert.True(new[] { "Approach", "Attack", "Dead" }.All(states.Contains), name + ": " + string.Join(",", states) + " player " + PlayerCombatant.Instance.Health + " enemy " + enemy.Health);
