@@ -542,6 +542,12 @@ public static partial class Scenes
         Drop<DroppedItem>("TeaDrop", level, new Vector3(7.5f, 13.5f), d => d.item = Tea());
         Drop<DroppedArrows>("ArrowsDrop", level, new Vector3(4.5f, 13.5f), d => d.arrows = 5);
         Drop<DroppedKey>("KeyDrop", level, new Vector3(3, 13.5f), d => d.key = "KGATE");
+        Drop<DroppedItem>("WhetstoneDrop", level, new Vector3(9, 13.5f), d => d.item = Whetstone());
+        Drop<DroppedItem>("QuiverDrop", level, new Vector3(10.5f, 13.5f), d => d.item = Quiver());
+        Drop<DroppedItem>("BandageDrop", level, new Vector3(0.5f, 13.5f), d => d.item = Bandage());
+        Drop<DroppedKey>("ShrineKeyDrop", level, new Vector3(1.5f, 13.5f), d => d.key = "KSSHRINE");
+        for (int i = 0; i < 4; i++)
+            Drop<DroppedItem>("PotionCache" + i, level, new Vector3(12 + 1.5f * i, 13.5f), d => d.item = Potion());
         Door<Door>("GateDoor", level, new Vector3(6, 16), "KGATE");
         Door<Door>("ShrineDoor", level, new Vector3(10, 16), "KSSHRINE");
         var twin = Door<DoubleDoor>("TwinDoor", level, new Vector3(2, 16), null);
