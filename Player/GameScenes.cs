@@ -414,7 +414,8 @@ public static partial class Scenes
         }
 
         var options = OptionsPanel(panel.transform);
-        var load = SaveLoadPanel(panel.transform);
+        // The save menu also opens from save points, so it stands outside the pause menu.
+        var load = SaveLoadPanel(Go("Menus", parent, default(Vector3), true).transform);
         var exit = Go("Exit", panel.transform, default(Vector3), true).transform;
         Label(exit, "Question", "", "EXIT_QUESTION", new Vector3(0, 100));
         CancelTo(Button(exit, "Yes", new Vector3(-100, 0), pause, "OnExitYes", null, "YES"), pause);

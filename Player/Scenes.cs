@@ -77,7 +77,10 @@ public static partial class Scenes
         Go("GraphicManager", managers).Add<GraphicManager>();
         Go("SystemManager", managers).Add<SystemManager>(s =>
         {
-            Set(s, "loadedSprites", new List<Sprite> { Sprite("DefaultKey"), Sprite("DefaultSKey") });
+            // Every icon an item or a key may name, as saved games name them.
+            var icons = new List<Sprite>();
+            foreach (var icon in new[] { "DefaultKey", "DefaultSKey", "KGATE", "Potion", "Bandage", "Whetstone", "Tea", "Quiver" }) icons.Add(Sprite(icon));
+            Set(s, "loadedSprites", icons);
             s.noiseTexture = new Texture2D(8, 8) { name = "Noise" };
         });
         var es = Go("EventSystem", managers).Add<EventSystem>();

@@ -33,7 +33,7 @@ public class ItemTests
         Assert.Contains(Engine.RootObjects.SelectMany(o => o.GetComponentsInChildren<ItemLog>()), l => l.GetComponent<Text>().text == "Potion x1");
         Assert.True(Game.Played("Pick"));
 
-        PickUp("KeyDrop");
+        PickUp("Level/KeyDrop");
         Assert.Contains("KGATE", DataManager.Keys);
         PickUp("ArrowsDrop");
         Assert.Equal(5, PlayerCombatant.Instance.Arrows);

@@ -13,7 +13,7 @@ public class PauseTests
     public void PauseStopsTheGameItsTabsAndPanelsWorkAndExitLeadsToTheMainMenu()
     {
         PlayTests.Exterior();
-        ItemTests.PickUp("KeyDrop");
+        ItemTests.PickUp("Level/KeyDrop");
         Game.Tap(KeyCode.P);
         Game.Wait(0.3f);
         Assert.True(Active("HUD/Pause"));

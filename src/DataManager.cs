@@ -115,9 +115,9 @@ public class DataManager
                         writer.Write(f);
 
                     Vector2 playerPos = SteeringBehaviours2D.ToVector2(PlayerMovement.Instance.transform.position);
-                    // Only the z part of the sprite's local rotation quaternion is stored;
-                    // LoadGame puts this one float back as the z of a Vector3.
-                    float playerRot = (PlayerMovement.Instance.sprite.localRotation).z;
+                    // The facing is stored as the sprite's z angle in degrees, which LoadGame hands
+                    // to PlayerMovement.LookRotation as TeleportPlayer's angle is.
+                    float playerRot = (PlayerMovement.Instance.sprite.localRotation).eulerAngles.z;
                     PlayerCombatant.StatsData pStats = PlayerCombatant.Instance.GetStatsData();
 
                     writer.Write(playerPos.x);
@@ -258,10 +258,11 @@ public class DataManager
 
                 // On failure the version is lowered and the load is tried again, so a file written
                 // with an older enemy layout can still load. With version 1 there is one retry at
-                // 0, and below 0 it stops. The lowered version is never put back.
+                // 0, and below 0 it stops. The lowered version is put back afterwards.
                 version--;
                 if (version >= 0)
                     LoadGame(localPath);
+                version++;
             }
         }
     }
