@@ -519,7 +519,15 @@ public static partial class Scenes
         shadowCamera.Add<Camera>();
         shadowCamera.Add<ScreenBuffer>();
         Go("Vignette", camera.transform, new Vector3(0, 0, 1)).Add<ScaleToFitScreen>();
-        Go("AtlasTool", world).Add<SpriteSaver>(s => s.sprites = new[] { Resources.Load<Sprite>("Backgrounds/Temple") });
+        // The atlas tool cuts its sprites from one sheet, as Unity's sprite editor names them.
+        var sheet = Resources.Load<Texture2D>("Backgrounds/Temple");
+        var cuts = new Sprite[2];
+        for (int i = 0; i < 2; i++)
+        {
+            cuts[i] = UnityEngine.Sprite.Create(sheet, new Rect(i * sheet.width / 2, 0, sheet.width / 2, sheet.height), new Vector2(0.5f, 0.5f));
+            cuts[i].name = "Temple_" + i;
+        }
+        Go("AtlasTool", world).Add<SpriteSaver>(s => s.sprites = cuts);
     }
 
     // ---------------------------------------------------------------- the scenes
