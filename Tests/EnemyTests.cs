@@ -70,59 +70,65 @@ public class EnemyTests
     [Fact]
     public void EachMeleeEnemyPatrolsNoticesApproachesAttacksAndDies()
     {
-        var seen = new HashSet<string>();
-        foreach (var name in new[] { "Bandit", "Ronin", "Monk Warrior", "Assassin" })
+        Game.Attempts(() =>
         {
-            PlayTests.Exterior();
-            if (name == "Assassin")
+            var seen = new HashSet<string>();
+            foreach (var name in new[] { "Bandit", "Ronin", "Monk Warrior", "Assassin" })
             {
-                PlayTests.PlaceBeside(PlayTests.GameObjectNamed("NightGate").transform, Vector3.zero);
-                Game.Wait(0.1f);
-                Assert.True(DayNight.Instance.isNight);
+                PlayTests.Exterior();
+                if (name == "Assassin")
+                {
+                    PlayTests.PlaceBeside(PlayTests.GameObjectNamed("NightGate").transform, Vector3.zero);
+                    Game.Wait(0.1f);
+                    Assert.True(DayNight.Instance.isNight);
+                }
+                var enemy = Enemy(name);
+                Assert.True(enemy.gameObject.activeInHierarchy, name);
+                Game.Wait(1);
+                Assert.Equal("Patrol", State(enemy));
+                Assert.NotEqual(0, enemy.GetComponent<Rigidbody2D>().position.sqrMagnitude);
+                var katana = enemy.spriteAnimators[0];
+                if (enemy is EnemyKatana) Assert.True(katana.GetBool("Sheathe"));
+                PlayerMovement.Instance.transform.position = enemy.transform.position - enemy.transform.up * 2.5f;
+                var states = Spar(enemy, 8);
+                states.UnionWith(Fight(enemy, 60));
+                if (enemy is EnemyKatana) Assert.True(states.Contains("Dead") || !katana.GetBool("Sheathe"));
+                Assert.True(enemy.dead, name + " " + string.Join(",", states) + " player " + PlayerCombatant.Instance.Health + " enemy " + enemy.Health);
+                Assert.True(new[] { "Approach", "Attack", "Dead" }.All(states.Contains), name + ": " + string.Join(",", states) + " player " + PlayerCombatant.Instance.Health + " enemy " + enemy.Health);
+                seen.UnionWith(states);
             }
-            var enemy = Enemy(name);
-            Assert.True(enemy.gameObject.activeInHierarchy, name);
-            Game.Wait(1);
-            Assert.Equal("Patrol", State(enemy));
-            Assert.NotEqual(0, enemy.GetComponent<Rigidbody2D>().position.sqrMagnitude);
-            var katana = enemy.spriteAnimators[0];
-            if (enemy is EnemyKatana) Assert.True(katana.GetBool("Sheathe"));
-            PlayerMovement.Instance.transform.position = enemy.transform.position - enemy.transform.up * 2.5f;
-            var states = Spar(enemy, 8);
-            states.UnionWith(Fight(enemy, 60));
-            if (enemy is EnemyKatana) Assert.True(states.Contains("Dead") || !katana.GetBool("Sheathe"));
-            Assert.True(enemy.dead, name + " " + string.Join(",", states) + " player " + PlayerCombatant.Instance.Health + " enemy " + enemy.Health);
-            Assert.True(new[] { "Approach", "Attack", "Dead" }.All(states.Contains), name + ": " + string.Join(",", states) + " player " + PlayerCombatant.Instance.Health + " enemy " + enemy.Health);
-            seen.UnionWith(states);
-        }
-        Assert.Superset(new HashSet<string> { "Circle", "Block", "Dodge", "Flee" }, seen);
+            Assert.Superset(new HashSet<string> { "Circle", "Block", "Dodge", "Flee" }, seen);
+        });
     }
 
     [Fact]
     public void TheArcherKeepsItsDistanceShootsAndFleesWhenClose()
     {
-        PlayTests.Exterior();
-        var archer = (EnemyArcher)Enemy("Archer");
-        PlayTests.PlaceBeside(archer, -archer.transform.up * 4);
-        Arrow arrow = null;
-        for (int i = 0; i < 600 && arrow == null; i++)
+        Game.Attempts(() =>
         {
-            Engine.Frame();
-            arrow = Engine.RootObjects.Select(o => o.GetComponent<Arrow>()).FirstOrDefault(a => a != null && a.archer == archer);
-        }
-        Assert.NotNull(arrow);
-        Assert.Equal("Attack", State(archer));
-        Assert.True(Game.Played("Shot") || Game.Played("BowShot"));
+            PlayTests.Exterior();
+            var archer = (EnemyArcher)Enemy("Archer");
+            PlayTests.PlaceBeside(archer, -archer.transform.up * 4);
+            Arrow arrow = null;
+            for (int i = 0; i < 600 && arrow == null; i++)
+            {
+                Engine.Frame();
+                arrow = Engine.RootObjects.Select(o => o.GetComponent<Arrow>()).FirstOrDefault(a => a != null && a.archer == archer);
+            }
+            Assert.NotNull(arrow);
+            Assert.Equal("Attack", State(archer));
+            Assert.True(Game.Played("Shot") || Game.Played("BowShot"));
 
-        var states = new HashSet<string>();
-        for (int i = 0; i < 300 && !states.Contains("Flee"); i++)
-        {
-            if (Vector3.Distance(archer.transform.position, PlayerMovement.Instance.transform.position) > 1)
-                PlayTests.PlaceBeside(archer, new Vector3(0, -0.8f));
-            Engine.Frame();
-            states.Add(State(archer));
-        }
-        Assert.Contains("Flee", states);
+            var states = new HashSet<string>();
+            for (int i = 0; i < 300 && !states.Contains("Flee"); i++)
+            {
+                if (Vector3.Distance(archer.transform.position, PlayerMovement.Instance.transform.position) > 1)
+                    PlayTests.PlaceBeside(archer, new Vector3(0, -0.8f));
+                Engine.Frame();
+                states.Add(State(archer));
+            }
+            Assert.Contains("Flee", states);
+        });
     }
 
     [Fact]

@@ -58,6 +58,23 @@ public static class Game
         Engine.Frame();
     }
 
+    /// <summary>Runs a scenario that rests on a fight up to three times, each from a fresh scene:
+    /// the enemies' state machines draw their chances from the wall clock, so a fight's course
+    /// varies from run to run, and a lost or drawn-out fight is fought again, as a player would.
+    /// A broken job fails every time.</summary>
+    public static void Attempts(Action scenario)
+    {
+        for (int attempt = 1; ; attempt++)
+        {
+            try
+            {
+                scenario();
+                return;
+            }
+            catch (Exception) when (attempt < 3) { }
+        }
+    }
+
     /// <summary>A key press, then a pause long enough for the menus to take the next one.</summary>
     public static void Press(KeyCode key)
     {

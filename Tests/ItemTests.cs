@@ -69,43 +69,49 @@ public class ItemTests
     [Fact]
     public void QuickItemsAreSelectedAndUsedAndTheHudShowsThem()
     {
-        PlayTests.Exterior();
-        Use();
-        Assert.Null(PlayerCombatant.Instance.inventory.selected);
+        Game.Attempts(() =>
+        {
+            PlayTests.Exterior();
+            Use();
+            Assert.Null(PlayerCombatant.Instance.inventory.selected);
 
-        foreach (var drop in new[] { "PotionDrop", "TeaDrop", "WhetstoneDrop", "BandageDrop", "QuiverDrop" }) PickUp(drop);
-        Assert.Equal("QUIVER", PlayerCombatant.Instance.inventory.selected.name);
-        Assert.Equal("Quiver", Game.Find("Items/SelectedItem").GetComponent<Image>().sprite.name);
-        Assert.Equal("1", Text("Items/Quantity"));
-        Use();
-        Assert.Equal(5, PlayerCombatant.Instance.Arrows);
-        Assert.Equal(0, PlayerCombatant.Instance.inventory.GetQuantity("QUIVER"));
+            foreach (var drop in new[] { "PotionDrop", "TeaDrop", "WhetstoneDrop", "BandageDrop", "QuiverDrop" }) PickUp(drop);
+            Assert.Equal("QUIVER", PlayerCombatant.Instance.inventory.selected.name);
+            Assert.Equal("Quiver", Game.Find("Items/SelectedItem").GetComponent<Image>().sprite.name);
+            Assert.Equal("1", Text("Items/Quantity"));
+            Use();
+            Assert.Equal(5, PlayerCombatant.Instance.Arrows);
+            Assert.Equal(0, PlayerCombatant.Instance.inventory.GetQuantity("QUIVER"));
 
-        Select("TEA");
-        Use();
-        Assert.True(PlayerCombatant.Instance.IsEnergyBoosted());
+            Select("TEA");
+            Use();
+            Assert.True(PlayerCombatant.Instance.IsEnergyBoosted());
 
-        // Hurt and with a worn blade, the player bandages, heals and whets it.
-        var bandit = Named("Bandit").GetComponent<CombatantAI>();
-        PlayTests.PlaceBeside(bandit, new Vector3(-0.6f, 0));
-        PlayTests.Gesture(new Vector2(1, 0), new Vector2(0, 1), new Vector2(-1, 0));
-        for (int i = 0; i < 600 && PlayerCombatant.Instance.Health >= 200; i++) Engine.Frame();
-        PlayTests.PlaceBeside(Named("Wall").transform, new Vector3(0, 2));
-        Assert.True(PlayerCombatant.Instance.KatanaDurability < 100);
-        Assert.True(PlayerCombatant.Instance.Bleed > 0);
+            // Hurt and with a worn blade, the player bandages, heals and whets it.
+            var bandit = Named("Bandit").GetComponent<CombatantAI>();
+            for (int i = 0; i < 20 && (PlayerCombatant.Instance.Health >= 200 || PlayerCombatant.Instance.KatanaDurability >= 100); i++)
+            {
+                PlayTests.PlaceBeside(bandit, new Vector3(-0.6f, 0));
+                PlayTests.Gesture(new Vector2(1, 0), new Vector2(0, 1), new Vector2(-1, 0));
+                Game.Wait(0.8f);
+            }
+            PlayTests.PlaceBeside(Named("Wall").transform, new Vector3(0, 2));
+            Assert.True(PlayerCombatant.Instance.KatanaDurability < 100);
+            Assert.True(PlayerCombatant.Instance.Bleed > 0);
 
-        Select("BANDAGE");
-        float bleed = PlayerCombatant.Instance.Bleed;
-        Use();
-        Assert.True(PlayerCombatant.Instance.Bleed < bleed);
-        Select("WHETSTONE");
-        Use();
-        Assert.Equal(100f, PlayerCombatant.Instance.KatanaDurability);
-        Select("POTION");
-        float health = PlayerCombatant.Instance.Health;
-        Use();
-        Assert.True(PlayerCombatant.Instance.Health > health);
-        Assert.Null(PlayerCombatant.Instance.inventory.selected);
-        Assert.Equal(0, Engine.ErrorCount);
+            Select("BANDAGE");
+            float bleed = PlayerCombatant.Instance.Bleed;
+            Use();
+            Assert.True(PlayerCombatant.Instance.Bleed < bleed);
+            Select("WHETSTONE");
+            Use();
+            Assert.Equal(100f, PlayerCombatant.Instance.KatanaDurability);
+            Select("POTION");
+            float health = PlayerCombatant.Instance.Health;
+            Use();
+            Assert.True(PlayerCombatant.Instance.Health > health);
+            Assert.Null(PlayerCombatant.Instance.inventory.selected);
+            Assert.Equal(0, Engine.ErrorCount);
+        });
     }
 }

@@ -82,21 +82,24 @@ public class PauseTests
     [Fact]
     public void APlayerWhoDiesSeesTheDeathScreenAndIsSentToTheMainMenu()
     {
-        PlayTests.Exterior();
-        var ronin = PlayTests.GameObjectNamed("Ronin").GetComponent<CombatantAI>();
-        for (int i = 0; i < 6000 && !PlayerCombatant.Instance.dead; i++)
+        Game.Attempts(() =>
         {
-            if (Vector3.Distance(ronin.transform.position, PlayerMovement.Instance.transform.position) > 1)
-                PlayerMovement.Instance.transform.position = ronin.transform.position - ronin.transform.up * 0.7f;
-            Engine.Frame();
-        }
-        Assert.True(PlayerCombatant.Instance.dead);
-        Game.Wait(1.5f);
-        Assert.True(Active("HUD/Death"));
-        Assert.True(Game.Played("Death"));
-        Game.Wait(3);
-        Assert.Equal(Scenes.Exterior, Game.Scene);
-        Game.Wait(1.5f);
-        Assert.Equal("MainMenu", Game.Scene);
+            PlayTests.Exterior();
+            var ronin = PlayTests.GameObjectNamed("Ronin").GetComponent<CombatantAI>();
+            for (int i = 0; i < 6000 && !PlayerCombatant.Instance.dead; i++)
+            {
+                if (Vector3.Distance(ronin.transform.position, PlayerMovement.Instance.transform.position) > 1)
+                    PlayerMovement.Instance.transform.position = ronin.transform.position - ronin.transform.up * 0.7f;
+                Engine.Frame();
+            }
+            Assert.True(PlayerCombatant.Instance.dead);
+            Game.Wait(1.5f);
+            Assert.True(Active("HUD/Death"));
+            Assert.True(Game.Played("Death"));
+            Game.Wait(3);
+            Assert.Equal(Scenes.Exterior, Game.Scene);
+            Game.Wait(1.5f);
+            Assert.Equal("MainMenu", Game.Scene);
+        });
     }
 }

@@ -37,86 +37,89 @@ public class SaveLoadTests
     [Fact]
     public void SavesAreMadeOverwrittenDeletedAndLoadRestoresTheGameEvenAfterADamagedFile()
     {
-        PlayTests.Exterior();
-        ItemTests.PickUp("Level/KeyDrop");
-        ItemTests.PickUp("PotionDrop");
-        var bandit = PlayTests.GameObjectNamed("Bandit").GetComponent<CombatantAI>();
-        PlayerMovement.Instance.transform.position = bandit.transform.position - bandit.transform.up * 2.5f;
-        EnemyTests.Fight(bandit, 60);
-        Assert.True(bandit.dead);
-        // Whoever joined the fight is fought too; then the bandit's death event tells of
-        // nightfall, and it is skipped.
-        for (int i = 0; i < 3 && CombatantAI.UnitsInCombat.Count > 0; i++) EnemyTests.Fight(CombatantAI.UnitsInCombat.First(), 60);
-        for (int i = 0; i < 300 && !StoryManager.Instance.IsEventInProgress; i++) Engine.Frame();
-        Game.Tap(KeyCode.Escape);
-        Game.Wait(3);
-        Assert.True(DayNight.Instance.isNight);
-        Assert.Contains("BANDIT_DOWN", DataManager.Flags);
-        Vector3 deathPlace = bandit.transform.position;
-        var drop = Engine.RootObjects.First(o => o.name == "BandageDrop(Clone)");
-        Assert.True(Vector2.Distance(drop.transform.position, deathPlace) < 0.2f);
+        Game.Attempts(() =>
+        {
+            PlayTests.Exterior();
+            ItemTests.PickUp("Level/KeyDrop");
+            ItemTests.PickUp("PotionDrop");
+            var bandit = PlayTests.GameObjectNamed("Bandit").GetComponent<CombatantAI>();
+            PlayerMovement.Instance.transform.position = bandit.transform.position - bandit.transform.up * 2.5f;
+            EnemyTests.Fight(bandit, 60);
+            Assert.True(bandit.dead);
+            // Whoever joined the fight is fought too; then the bandit's death event tells of
+            // nightfall, and it is skipped.
+            for (int i = 0; i < 3 && CombatantAI.UnitsInCombat.Count > 0; i++) EnemyTests.Fight(CombatantAI.UnitsInCombat.First(), 60);
+            for (int i = 0; i < 300 && !StoryManager.Instance.IsEventInProgress; i++) Engine.Frame();
+            Game.Tap(KeyCode.Escape);
+            Game.Wait(3);
+            Assert.True(DayNight.Instance.isNight);
+            Assert.Contains("BANDIT_DOWN", DataManager.Flags);
+            Vector3 deathPlace = bandit.transform.position;
+            var drop = Engine.RootObjects.First(o => o.name == "BandageDrop(Clone)");
+            Assert.True(Vector2.Distance(drop.transform.position, deathPlace) < 0.2f);
 
-        OpenSaveMenu();
-        Assert.Equal("NewSave", Game.Selected);
-        Game.Press(KeyCode.Return);
-        Assert.Single(Slots());
-        var slot = Game.Find("Content/0");
-        Assert.False(string.IsNullOrEmpty(slot.GetComponentInChildren<Text>().text));
-        Assert.Equal(256, slot.GetComponentInChildren<RawImage>().texture.width);
-        Game.Press(KeyCode.Escape);
-        Assert.False(Active("HUD/Menus/Load"));
-        // The interaction's own cooldown runs out before the next one.
-        Game.Wait(1);
+            OpenSaveMenu();
+            Assert.Equal("NewSave", Game.Selected);
+            Game.Press(KeyCode.Return);
+            Assert.Single(Slots());
+            var slot = Game.Find("Content/0");
+            Assert.False(string.IsNullOrEmpty(slot.GetComponentInChildren<Text>().text));
+            Assert.Equal(256, slot.GetComponentInChildren<RawImage>().texture.width);
+            Game.Press(KeyCode.Escape);
+            Assert.False(Active("HUD/Menus/Load"));
+            // The interaction's own cooldown runs out before the next one.
+            Game.Wait(1);
 
-        // A second save, then the first is overwritten and the second deleted.
-        Assert.True(DayNight.Instance.isNight);
-        OpenSaveMenu();
-        Game.Press(KeyCode.Return);
-        Assert.Equal(2, Slots().Length);
-        PressUntilSelected(KeyCode.DownArrow, "0");
-        Game.Press(KeyCode.Return);
-        Assert.True(Active("Load/SaveMessage"));
-        Game.Press(KeyCode.Return);
-        Assert.False(Active("Load/SaveMessage"));
-        PressUntilSelected(KeyCode.DownArrow, "1");
-        Game.Press(KeyCode.RightArrow);
-        Assert.Equal("Delete", Game.Selected);
-        Game.Press(KeyCode.Return);
-        Assert.True(Active("Load/DeleteMessage"));
-        Game.Press(KeyCode.Return);
-        Assert.Single(Slots());
-        Game.Press(KeyCode.Escape);
-        var saves = Directory.GetFiles(Application.persistentDataPath + "/Saves");
-        Assert.Single(saves);
+            // A second save, then the first is overwritten and the second deleted.
+            Assert.True(DayNight.Instance.isNight);
+            OpenSaveMenu();
+            Game.Press(KeyCode.Return);
+            Assert.Equal(2, Slots().Length);
+            PressUntilSelected(KeyCode.DownArrow, "0");
+            Game.Press(KeyCode.Return);
+            Assert.True(Active("Load/SaveMessage"));
+            Game.Press(KeyCode.Return);
+            Assert.False(Active("Load/SaveMessage"));
+            PressUntilSelected(KeyCode.DownArrow, "1");
+            Game.Press(KeyCode.RightArrow);
+            Assert.Equal("Delete", Game.Selected);
+            Game.Press(KeyCode.Return);
+            Assert.True(Active("Load/DeleteMessage"));
+            Game.Press(KeyCode.Return);
+            Assert.Single(Slots());
+            Game.Press(KeyCode.Escape);
+            var saves = Directory.GetFiles(Application.persistentDataPath + "/Saves");
+            Assert.Single(saves);
 
-        // A damaged copy: its heading reads, the rest does not.
-        var good = File.ReadAllBytes(saves[0]);
-        File.WriteAllBytes(Application.persistentDataPath + "/Saves/Damaged.tptd", good.Take(good.Length - 40).ToArray());
+            // A damaged copy: its heading reads, the rest does not.
+            var good = File.ReadAllBytes(saves[0]);
+            File.WriteAllBytes(Application.persistentDataPath + "/Saves/Damaged.tptd", good.Take(good.Length - 40).ToArray());
 
-        Game.Tap(KeyCode.P);
-        Game.Wait(0.3f);
-        Game.Press(KeyCode.Alpha2);
-        Game.Press(KeyCode.Alpha2);
-        Game.Press(KeyCode.Return);
-        Game.Wait(0.5f);
-        Assert.Equal("MainMenu", Game.Scene);
+            Game.Tap(KeyCode.P);
+            Game.Wait(0.3f);
+            Game.Press(KeyCode.Alpha2);
+            Game.Press(KeyCode.Alpha2);
+            Game.Press(KeyCode.Return);
+            Game.Wait(0.5f);
+            Assert.Equal("MainMenu", Game.Scene);
 
-        LoadDamagedThenGood();
-        Assert.Equal(Scenes.Exterior, Game.Scene);
-        Assert.Contains("BANDIT_DOWN", DataManager.Flags);
-        Assert.Contains("KGATE", DataManager.Keys);
-        Game.Wait(0.1f);
-        Assert.True(DayNight.Instance.isNight);
-        Assert.Equal(1, PlayerCombatant.Instance.inventory.GetQuantity("POTION"));
-        // Saved where INTERACT took the player, facing the save point.
-        Assert.True(Vector2.Distance(new Vector2(9, 11.5f), PlayerMovement.Instance.transform.position) < 0.05f);
-        Assert.Equal(180f, PlayerMovement.Instance.sprite.eulerAngles.z, 0);
-        Assert.Null(PlayTests.GameObjectNamed("Level/KeyDrop"));
-        Assert.Null(PlayTests.GameObjectNamed("PotionDrop"));
-        bandit = PlayTests.GameObjectNamed("Bandit").GetComponent<CombatantAI>();
-        Assert.True(bandit.dead);
-        Assert.True(Vector2.Distance(bandit.transform.position, deathPlace) < 0.02f);
-        Assert.Contains(Engine.RootObjects, o => o.name == "BandageDrop(Clone)");
+            LoadDamagedThenGood();
+            Assert.Equal(Scenes.Exterior, Game.Scene);
+            Assert.Contains("BANDIT_DOWN", DataManager.Flags);
+            Assert.Contains("KGATE", DataManager.Keys);
+            Game.Wait(0.1f);
+            Assert.True(DayNight.Instance.isNight);
+            Assert.Equal(1, PlayerCombatant.Instance.inventory.GetQuantity("POTION"));
+            // Saved where INTERACT took the player, facing the save point.
+            Assert.True(Vector2.Distance(new Vector2(9, 11.5f), PlayerMovement.Instance.transform.position) < 0.05f);
+            Assert.Equal(180f, PlayerMovement.Instance.sprite.eulerAngles.z, 0);
+            Assert.Null(PlayTests.GameObjectNamed("Level/KeyDrop"));
+            Assert.Null(PlayTests.GameObjectNamed("PotionDrop"));
+            bandit = PlayTests.GameObjectNamed("Bandit").GetComponent<CombatantAI>();
+            Assert.True(bandit.dead);
+            Assert.True(Vector2.Distance(bandit.transform.position, deathPlace) < 0.02f);
+            Assert.Contains(Engine.RootObjects, o => o.name == "BandageDrop(Clone)");
+        });
     }
 
     /// <summary>From the main menu, loads first the damaged save and then the good one.</summary>

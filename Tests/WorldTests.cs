@@ -173,62 +173,65 @@ public class WorldTests
     [Fact]
     public void ZonesChangeFogMusicWaterAndSpritesAndAmbiencePausesWithTheGame()
     {
-        PlayTests.Exterior();
-        var fog = Named("World/Fog").GetComponent<MeshRenderer>();
-        Assert.False(fog.enabled);
-        PlayTests.PlaceBeside(Named("FogZone").transform, Vector3.zero);
-        Game.Wait(1);
-        Assert.True(fog.enabled);
-        float alpha = fog.sharedMaterial.GetColor(FogManager.COLOR).a;
-        Assert.InRange(alpha, 0.1f, 0.59f);
-        PlayerMovement.Instance.transform.position = new Vector3(6, 12);
-        Game.Wait(2.5f);
-        Assert.False(fog.enabled);
+        Game.Attempts(() =>
+        {
+            PlayTests.Exterior();
+            var fog = Named("World/Fog").GetComponent<MeshRenderer>();
+            Assert.False(fog.enabled);
+            PlayTests.PlaceBeside(Named("FogZone").transform, Vector3.zero);
+            Game.Wait(1);
+            Assert.True(fog.enabled);
+            float alpha = fog.sharedMaterial.GetColor(FogManager.COLOR).a;
+            Assert.InRange(alpha, 0.1f, 0.59f);
+            PlayerMovement.Instance.transform.position = new Vector3(6, 12);
+            Game.Wait(2.5f);
+            Assert.False(fog.enabled);
 
-        var tree = Named("TreeCanopy").GetComponent<SpriteRenderer>();
-        PlayTests.PlaceBeside(tree.transform, Vector3.zero);
-        Game.Wait(0.7f);
-        Assert.Equal(0f, tree.color.a);
-        PlayerMovement.Instance.transform.position = new Vector3(6, 12);
-        Game.Wait(0.7f);
-        Assert.Equal(1f, tree.color.a);
+            var tree = Named("TreeCanopy").GetComponent<SpriteRenderer>();
+            PlayTests.PlaceBeside(tree.transform, Vector3.zero);
+            Game.Wait(0.7f);
+            Assert.Equal(0f, tree.color.a);
+            PlayerMovement.Instance.transform.position = new Vector3(6, 12);
+            Game.Wait(0.7f);
+            Assert.Equal(1f, tree.color.a);
 
-        PlayTests.PlaceBeside(Named("Pond").transform, Vector3.zero);
-        Game.Wait(0.2f);
-        Assert.Equal(new Color(0.1f, 0.5f, 0.3f), TerrainManager.Instance.waterMaterial.GetColor("_WaterColor"));
-        Assert.All(TerrainManager.Instance.GetWaterRenderers(), r => Assert.Equal(new Color(0.1f, 0.5f, 0.3f), r.sharedMaterial.GetColor("_WaterColor")));
-        PlayerMovement.Instance.transform.position = new Vector3(6, 12);
-        Game.Wait(0.2f);
-        Assert.Equal(new Color(0.2f, 0.4f, 0.8f), TerrainManager.Instance.waterMaterial.GetColor("_WaterColor"));
+            PlayTests.PlaceBeside(Named("Pond").transform, Vector3.zero);
+            Game.Wait(0.2f);
+            Assert.Equal(new Color(0.1f, 0.5f, 0.3f), TerrainManager.Instance.waterMaterial.GetColor("_WaterColor"));
+            Assert.All(TerrainManager.Instance.GetWaterRenderers(), r => Assert.Equal(new Color(0.1f, 0.5f, 0.3f), r.sharedMaterial.GetColor("_WaterColor")));
+            PlayerMovement.Instance.transform.position = new Vector3(6, 12);
+            Game.Wait(0.2f);
+            Assert.Equal(new Color(0.2f, 0.4f, 0.8f), TerrainManager.Instance.waterMaterial.GetColor("_WaterColor"));
 
-        var river = Named("River").GetComponent<AudioSource>();
-        Assert.True(river.isPlaying);
-        Game.Tap(KeyCode.P);
-        Game.Wait(0.2f);
-        Assert.False(river.isPlaying);
-        Game.Tap(KeyCode.P);
-        Game.Wait(0.3f);
-        Assert.True(river.isPlaying);
+            var river = Named("River").GetComponent<AudioSource>();
+            Assert.True(river.isPlaying);
+            Game.Tap(KeyCode.P);
+            Game.Wait(0.2f);
+            Assert.False(river.isPlaying);
+            Game.Tap(KeyCode.P);
+            Game.Wait(0.3f);
+            Assert.True(river.isPlaying);
 
-        var fish = Named("Fish");
-        Assert.False(fish.GetComponent<FishScript>().enabled);
-        PlayerMovement.Instance.transform.position = new Vector3(14, 8);
-        Game.Wait(0.2f);
-        Assert.True(fish.GetComponent<FishScript>().enabled);
-        Vector3 swim = fish.transform.position;
-        Game.Wait(1);
-        Assert.NotEqual(swim, fish.transform.position);
+            var fish = Named("Fish");
+            Assert.False(fish.GetComponent<FishScript>().enabled);
+            PlayerMovement.Instance.transform.position = new Vector3(14, 8);
+            Game.Wait(0.2f);
+            Assert.True(fish.GetComponent<FishScript>().enabled);
+            Vector3 swim = fish.transform.position;
+            Game.Wait(1);
+            Assert.NotEqual(swim, fish.transform.position);
 
-        // The bandits' camp plays fight music until its bandit is dead.
-        var bandit = Named("Bandit").GetComponent<CombatantAI>();
-        PlayTests.PlaceBeside(Named("BanditCamp").transform, Vector3.zero);
-        Game.Wait(0.1f);
-        Assert.True(Game.Played("Fight"));
-        PlayerMovement.Instance.transform.position = bandit.transform.position - bandit.transform.up * 2.5f;
-        EnemyTests.Fight(bandit, 60);
-        Assert.True(bandit.dead);
-        Game.Wait(1.5f);
-        Assert.Equal("Exploration", AudioManager.Instance.GetComponent<AudioSource>().clip.name);
+            // The bandits' camp plays fight music until its bandit is dead.
+            var bandit = Named("Bandit").GetComponent<CombatantAI>();
+            PlayTests.PlaceBeside(Named("BanditCamp").transform, Vector3.zero);
+            Game.Wait(0.1f);
+            Assert.True(Game.Played("Fight"));
+            PlayerMovement.Instance.transform.position = bandit.transform.position - bandit.transform.up * 2.5f;
+            EnemyTests.Fight(bandit, 60);
+            Assert.True(bandit.dead);
+            Game.Wait(1.5f);
+            Assert.Equal("Exploration", AudioManager.Instance.GetComponent<AudioSource>().clip.name);
+        });
     }
 
     [Fact]

@@ -93,6 +93,8 @@ namespace UnityEngine
             Time.Reset();
             Input.Reset();
             Physics2D.Reset();
+            UI.Selectable.ResetAll();
+            EventSystems.EventSystem.ResetAll();
         }
 
         /// <summary>Makes an object a prefab: kept out of the scene until it is instantiated.</summary>

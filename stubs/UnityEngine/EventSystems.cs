@@ -176,6 +176,8 @@ namespace UnityEngine.EventSystems
         [NonSerialized] bool m_Selecting;
         [NonSerialized] internal BaseInputModule m_CurrentInputModule;
 
+        internal static void ResetAll() { s_Systems.Clear(); }
+
         public static EventSystem current
         {
             get { return s_Systems.Count > 0 ? s_Systems[0] : null; }

@@ -218,7 +218,9 @@ namespace UnityEngine.UI
         [NonSerialized] bool m_HasSelection, m_PointerInside, m_PointerDown;
 
         /// <summary>Every selectable that is enabled on an active object.</summary>
-        public static List<Selectable> allSelectables { get { return new List<Selectable>(s_Selectables); } }
+        public static List<Selectable> allSelectables { get { return s_Selectables.FindAll(s => s.isActiveAndEnabled); } }
+
+        internal static void ResetAll() { s_Selectables.Clear(); }
 
         public bool interactable
         {
@@ -300,7 +302,7 @@ namespace UnityEngine.UI
             Selectable found = null;
             foreach (var s in s_Selectables)
             {
-                if (s == this || !s.IsInteractable() || s.navigation.mode == Navigation.Mode.None) continue;
+                if (s == this || !s.isActiveAndEnabled || !s.IsInteractable() || s.navigation.mode == Navigation.Mode.None) continue;
                 Vector3 to = s.transform.position - pos;
                 float dot = Vector3.Dot(dir, to);
                 if (dot <= 0) continue;
