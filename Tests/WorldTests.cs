@@ -235,6 +235,25 @@ public class WorldTests
     }
 
     [Fact]
+    public void TheVillagerWandersAroundItsSpotAndStepsWithSound()
+    {
+        PlayTests.Exterior();
+        var villager = Named("Villager");
+        Vector3 spot = new Vector3(2, 12), seen = villager.transform.position;
+        float farthest = 0;
+        bool moved = false;
+        for (int i = 0; i < 600; i++)
+        {
+            Engine.Frame();
+            moved |= villager.transform.position != seen;
+            farthest = Mathf.Max(farthest, Vector2.Distance(villager.transform.position, spot));
+        }
+        Assert.True(moved);
+        Assert.InRange(farthest, 0.1f, 3f);
+        Assert.Contains(Game.Log, l => l.StartsWith("[audio] ") && l.EndsWith("Step"));
+    }
+
+    [Fact]
     public void OutOfSightEnemiesFadeIndoors()
     {
         Game.Start(Scenes.Interior);
