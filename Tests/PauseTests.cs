@@ -9,6 +9,18 @@ public class PauseTests
 
     static string Text(string path) { return Game.Find(path).GetComponent<Text>().text; }
 
+    /// <summary>PAUSE, TAB_R to the Exit tab, and Yes: back to the main menu.</summary>
+    public static void ExitToMainMenu()
+    {
+        Game.Tap(KeyCode.P);
+        Game.Wait(0.3f);
+        Game.Press(KeyCode.Alpha2);
+        Game.Press(KeyCode.Alpha2);
+        Game.Press(KeyCode.Return);
+        Game.Wait(0.5f);
+        Assert.Equal("MainMenu", Game.Scene);
+    }
+
     [Fact]
     public void PauseStopsTheGameItsTabsAndPanelsWorkAndExitLeadsToTheMainMenu()
     {
@@ -59,13 +71,7 @@ public class PauseTests
         Game.Wait(0.2f);
         Assert.False(Active("HUD/Map"));
 
-        Game.Tap(KeyCode.P);
-        Game.Wait(0.3f);
-        Game.Press(KeyCode.Alpha2);
-        Game.Press(KeyCode.Alpha2);
-        Game.Press(KeyCode.Return);
-        Game.Wait(0.5f);
-        Assert.Equal("MainMenu", Game.Scene);
+        PauseTests.ExitToMainMenu();
     }
 
     [Fact]

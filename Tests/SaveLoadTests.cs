@@ -95,13 +95,7 @@ public class SaveLoadTests
             var good = File.ReadAllBytes(saves[0]);
             File.WriteAllBytes(Application.persistentDataPath + "/Saves/Damaged.tptd", good.Take(good.Length - 40).ToArray());
 
-            Game.Tap(KeyCode.P);
-            Game.Wait(0.3f);
-            Game.Press(KeyCode.Alpha2);
-            Game.Press(KeyCode.Alpha2);
-            Game.Press(KeyCode.Return);
-            Game.Wait(0.5f);
-            Assert.Equal("MainMenu", Game.Scene);
+            PauseTests.ExitToMainMenu();
 
             LoadDamagedThenGood();
             Assert.Equal(Scenes.Exterior, Game.Scene);
@@ -144,13 +138,7 @@ public class SaveLoadTests
             if (pass == "damaged")
             {
                 Assert.True(Engine.ErrorCount > 0);
-                Game.Tap(KeyCode.P);
-                Game.Wait(0.3f);
-                Game.Press(KeyCode.Alpha2);
-                Game.Press(KeyCode.Alpha2);
-                Game.Press(KeyCode.Return);
-                Game.Wait(0.5f);
-                Assert.Equal("MainMenu", Game.Scene);
+                PauseTests.ExitToMainMenu();
             }
         }
     }
