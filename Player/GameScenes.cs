@@ -643,7 +643,7 @@ public static partial class Scenes
         var music = Go("BanditCamp", level, new Vector3(20, 18));
         Collider<BoxCollider2D>(music, true, new Vector2(6, 3));
         music.Add<MusicTrigger>(m => { m.musicClip = Clip("Fight", 30); m.outMusicClip = Clip("Exploration", 60); m.combatantSource = bandit; });
-        var banditDeath = bandit.gameObject.Add<StoryEvent>(e => { e.storyID = "BanditDown"; e.type = StoryEvent.EventType.OnDeath; e.flagSet = "BANDIT_DOWN"; e.interactPoints = new Vector2[0]; });
+        bandit.gameObject.Add<StoryEvent>(e => { e.storyID = "BanditDown"; e.type = StoryEvent.EventType.OnDeath; e.flagSet = "BANDIT_DOWN"; e.interactPoints = new Vector2[0]; });
 
         var bosses = Go("Bosses", level).transform;
         BossFighter<BossArmor>("Armor", bosses, new Vector3(40, 30));

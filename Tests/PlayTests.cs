@@ -132,7 +132,6 @@ public class PlayTests
             Hold(KeyCode.A, 3.3f);
             Engine.SetKey(KeyCode.Space, false);
             Assert.True(PlayerCombatant.Instance.Energy < 10);
-            float energy = PlayerCombatant.Instance.Energy;
             Gesture(Right, Up, Left);
             Game.Wait(0.3f);
             Assert.Equal("Idle", PlayerCombatant.Instance.GetCurrentStance());

@@ -15,7 +15,7 @@ namespace UnityEngine
         {
             if (original is Component comp)
             {
-                var goClone = CloneGameObject(comp.gameObject, parent, position, rotation, out var map);
+                CloneGameObject(comp.gameObject, parent, position, rotation, out var map);
                 return (Object)map[comp];
             }
             if (original is GameObject go)

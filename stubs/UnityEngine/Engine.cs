@@ -178,7 +178,7 @@ namespace UnityEngine
 
         internal static void RegisterObject(GameObject go)
         {
-            if (Building || !go.m_IsPrefab) s_Roots.Add(go);
+            s_Roots.Add(go);
         }
 
         internal static void AddRoot(GameObject go)

@@ -96,7 +96,7 @@ namespace UnityEngine.UI
         public Material material;
         [NonSerialized] Color m_FadeFrom, m_FadeTo;
         [NonSerialized] float m_FadeTime, m_FadeDuration;
-        [NonSerialized] bool m_FadeUnscaled, m_FadeAlpha, m_FadeRGB;
+        [NonSerialized] bool m_FadeUnscaled;
 
         public CanvasRenderer canvasRenderer
         {
