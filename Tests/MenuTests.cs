@@ -224,11 +224,14 @@ public class MenuPanelTests
         Screen.SetResolution(1920, 1080, true);
         QualitySettings.vSyncCount = 1;
         Game.Restart("MainMenu");
+        OpenOptions();
         Assert.Equal(900, Screen.height);
         Assert.False(Screen.fullScreen);
+        Assert.False(Game.Find("GraphicsPanel/Fullscreen").GetComponent<UnityEngine.UI.Toggle>().isOn);
         Assert.Equal(0, QualitySettings.vSyncCount);
-
         var conf = Application.persistentDataPath + "/Graphics.conf";
+        Assert.Equal(0, System.IO.File.ReadAllBytes(conf)[4]);
+
         System.IO.File.WriteAllBytes(conf, new byte[] { 99, 0, 0, 0, 1, 1 });
         Game.Restart("MainMenu");
         Assert.Equal(0, Engine.ErrorCount);

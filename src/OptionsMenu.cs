@@ -76,6 +76,8 @@ public class OptionsMenu : MonoBehaviour
 
         graphicResolution.ClearOptions();
         graphicResolution.AddOptions(graphicResolutions);
+        // Set before the resolution below is applied, which saves the toggle's value too.
+        fullscreen.isOn = GraphicManager.Instance.fullscreen;
         graphicResolution.value = currentResolutionIndex;
 
         int currentResolution = GraphicManager.Instance.resolution;
@@ -86,8 +88,6 @@ public class OptionsMenu : MonoBehaviour
             graphicResolution.value = resolutionIndexes.IndexOf(currentResolution);
             ApplySelectedResolution();
         }
-
-        fullscreen.isOn = GraphicManager.Instance.fullscreen;
 
         vSync.isOn = GraphicManager.Instance.vSync;
 
