@@ -35,12 +35,12 @@ public class WorldTests
         PlayTests.Exterior();
         var gate = Named("GateDoor").GetComponent<Door>();
         Vector3 closed = gate.transform.position;
-        Interact("GateDoor", new Vector3(0, -0.5f));
+        Interact("ShrineDoor", new Vector3(0, -0.5f));
         Assert.True(StoryManager.Instance.IsEventInProgress);
         Game.Wait(2);
         Assert.Equal("The door is locked. You need its key.", StoryText);
         ReadThrough();
-        Assert.False(gate.open);
+        Assert.False(Named("ShrineDoor").GetComponent<Door>().open);
 
         ItemTests.PickUp("Level/KeyDrop");
         Game.Wait(1);
@@ -83,11 +83,14 @@ public class WorldTests
         Assert.Equal(1, PlayerCombatant.Instance.inventory.GetQuantity("POTION"));
         Assert.Equal(health, PlayerCombatant.Instance.Health);
         Assert.True(DayNight.Instance.isNight);
+        // The guard's patrol may bring it into a fight, which bars interacting; not this test's matter.
+        Named("Guard").SetActive(false);
         Game.Wait(1.5f);
         Interact("HouseExit", new Vector3(0, 0.5f));
         Game.Wait(1.5f);
         Assert.Equal(Scenes.Exterior, Game.Scene);
         Assert.True(Named("GateDoor").GetComponent<Door>().open);
+        Assert.False(Named("ShrineDoor").GetComponent<Door>().open);
         Assert.Equal(0, Engine.ErrorCount);
     }
 

@@ -64,15 +64,15 @@ public class Door : InteractableLocked
 	public override IEnumerator Action()
 	{
 		yield return StartCoroutine(base.Action());
-		// Recorded before OpenDoor moves the transform, so the position-based key still matches
-		// the one Start checks.
-		DataManager.InteractablesUsed.Add(this.GetLongHashCode());
 
 		if (locked)
 		{
 			yield break;
 		}
 
+		// Recorded before OpenDoor moves the transform, so the position-based key still matches
+		// the one Start checks.
+		DataManager.InteractablesUsed.Add(this.GetLongHashCode());
 		yield return StartCoroutine(OpenDoor());
 	}
 
