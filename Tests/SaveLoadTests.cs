@@ -113,6 +113,20 @@ public class SaveLoadTests
             Assert.True(bandit.dead);
             Assert.True(Vector2.Distance(bandit.transform.position, deathPlace) < 0.02f);
             Assert.Contains(Engine.RootObjects, o => o.name == "BandageDrop(Clone)");
+
+            // Saved again, then the drop is taken: it stays taken when the scene changes.
+            OpenSaveMenu();
+            Game.Press(KeyCode.Return);
+            Game.Press(KeyCode.Escape);
+            Game.Wait(1);
+            ItemTests.PickUp("BandageDrop(Clone)");
+            WorldTests.Interact("HouseEntrance", new Vector3(0, 0.5f));
+            Game.Wait(1.5f);
+            PlayTests.GameObjectNamed("Guard").SetActive(false);
+            WorldTests.Interact("HouseExit", new Vector3(0, 0.5f));
+            Game.Wait(1.5f);
+            Assert.Equal(Scenes.Exterior, Game.Scene);
+            Assert.DoesNotContain(Engine.RootObjects, o => o.name == "BandageDrop(Clone)");
         });
     }
 

@@ -22,7 +22,7 @@ public class WorldTests
         Assert.False(StoryManager.Instance.IsEventInProgress);
     }
 
-    static void Interact(string name, Vector3 offset)
+    public static void Interact(string name, Vector3 offset)
     {
         PlayTests.PlaceBeside(Named(name).transform, offset);
         Game.Tap(KeyCode.E);

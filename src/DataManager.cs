@@ -379,16 +379,19 @@ public class DataManager
             if (droppedObjects == null)
                 droppedObjects = new List<int>();
 
-            // This call adds the keys of drops that still exist and then empties the refs, so it
-            // changes the record while it is being written.
-            GetDroppedObjectsIndex();
+            // The keys of drops that still exist are written beside the stored indexes; the refs
+            // stay, so a drop taken after this save is left out of the next one.
+            var written = new List<int>(droppedObjects);
 
             // With null refs no count is written at all, so the reader, expecting a count when the
             // version is above 0, loses its place in the stream.
             if (droppedObjectsRefs != null)
             {
-                writer.Write(droppedObjects.Count);
-                foreach (int o in droppedObjects)
+                foreach (KeyValuePair<int, GameObject> item in droppedObjectsRefs)
+                    if (item.Value != null)
+                        written.Add(item.Key);
+                writer.Write(written.Count);
+                foreach (int o in written)
                     writer.Write(o);
             }
         }
