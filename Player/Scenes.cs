@@ -28,17 +28,17 @@ public static partial class Scenes
         }
         return new[]
         {
-            P("RIGHT", KeyCode.D, 0, true, "LEFT"), P("LEFT", KeyCode.A, 0, true),
-            P("UP", KeyCode.W, 1, true, "DOWN"), P("DOWN", KeyCode.S, 1, true),
+            P("RIGHT", KeyCode.D, 1, true, "LEFT"), P("LEFT", KeyCode.A, 1, true),
+            P("UP", KeyCode.W, 2, true, "DOWN"), P("DOWN", KeyCode.S, 2, true),
             P("DODGE/RUN", KeyCode.Space, 0), P("SHEATHE", KeyCode.Q, 3), P("AIM", KeyCode.Mouse1, 9, true),
             P("BLOCK", KeyCode.LeftShift, 4), P("LOCK", KeyCode.Tab, 8), P("CHANGE", KeyCode.R, 10),
             P("INTERACT", KeyCode.E, 2), P("ACCEPT", KeyCode.Return, 0), P("CANCEL", KeyCode.Escape, 1),
             P("PAUSE", KeyCode.P, 7), P("MAP", KeyCode.M, 6), P("TAB_L", KeyCode.Alpha1, 4), P("TAB_R", KeyCode.Alpha2, 5),
-            P("USE", KeyCode.F, 2), P("OBJ_R", KeyCode.X, 5, true, "OBJ_L"), P("OBJ_L", KeyCode.Z, 5, true),
-            P("OBJ_U", KeyCode.C, 6, true, "OBJ_D"), P("OBJ_D", KeyCode.V, 6, true),
+            P("USE", KeyCode.F, 2), P("OBJ_R", KeyCode.X, 6, true, "OBJ_L"), P("OBJ_L", KeyCode.Z, 6, true),
+            P("OBJ_U", KeyCode.C, 7, true, "OBJ_D"), P("OBJ_D", KeyCode.V, 7, true),
             P("Submit", KeyCode.Return, 0), P("Cancel", KeyCode.Escape, 1),
-            P("Horizontal", KeyCode.RightArrow, 5, true, "HorizontalLeft"), P("HorizontalLeft", KeyCode.LeftArrow, 5, true),
-            P("Vertical", KeyCode.UpArrow, 6, true, "VerticalDown"), P("VerticalDown", KeyCode.DownArrow, 6, true),
+            P("Horizontal", KeyCode.RightArrow, 6, true, "MenuLeft"), P("MenuLeft", KeyCode.LeftArrow, 6, true),
+            P("Vertical", KeyCode.UpArrow, 7, true, "MenuDown"), P("MenuDown", KeyCode.DownArrow, 7, true),
         };
     }
 

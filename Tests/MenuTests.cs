@@ -143,6 +143,7 @@ public class MenuPanelTests
         Game.Start("MainMenu");
         OpenOptions();
         Assert.Equal("RIGHT", Game.Selected);
+        Assert.Equal("Axis 1 (LS Horizontal)", Game.Find("List/RIGHT/Joystick").GetComponent<UnityEngine.UI.Text>().text);
         Game.Press(KeyCode.Return);
         Assert.True(Active("ControlsPanel/PressKey"));
         Game.Press(KeyCode.K);
@@ -153,6 +154,13 @@ public class MenuPanelTests
         Game.Wait(0.2f);
         Engine.SetKey(KeyCode.JoystickButton5, false);
         Assert.Equal("Button 5 (RB)", Game.Find("List/LEFT/Joystick").GetComponent<UnityEngine.UI.Text>().text);
+        for (int i = 0; i < 40 && Game.Selected != "Horizontal"; i++) Game.Press(KeyCode.DownArrow);
+        Game.Press(KeyCode.Return);
+        Engine.SetAxis("Axis6", 1);
+        Game.Wait(0.2f);
+        Engine.SetAxis("Axis6", 0);
+        Assert.Equal("Menu right", Game.Find("List/Horizontal/Name").GetComponent<UnityEngine.UI.Text>().text);
+        Assert.Equal("Axis 6 (D-Pad Horizontal)", Game.Find("List/Horizontal/Joystick").GetComponent<UnityEngine.UI.Text>().text);
 
         Game.Restart("MainMenu");
         Game.Wait(0.2f);
