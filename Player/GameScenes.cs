@@ -193,10 +193,10 @@ public static partial class Scenes
         return new[] { Stance("Idle", false), Stance("Slash", true, 0.3f, 0.6f), Stance("Thrust", true, 0.2f, 0.5f) };
     }
 
-    /// <summary>A boss, with short spinning attacks.</summary>
-    static T BossFighter<T>(string name, Transform parent, Vector3 position, Action<T> init = null, params Combatant.StanceInfo[] extra) where T : Boss
+    /// <summary>A boss; one whose code ends a looping attack (its "Stop" trigger) also has a short spin.</summary>
+    static T BossFighter<T>(string name, Transform parent, Vector3 position, bool spins, Action<T> init = null, params Combatant.StanceInfo[] extra) where T : Boss
     {
-        return Fighter<T>(name, parent, position, BossStances(), b =>
+        return Fighter<T>(name, parent, position, BossStances(spins), b =>
         {
             b.specialAttackMinTime = 0.5f;
             b.specialAttackMaxTime = 1;
@@ -204,9 +204,10 @@ public static partial class Scenes
         }, extra);
     }
 
-    static Combatant.StanceInfo[] BossStances()
+    static Combatant.StanceInfo[] BossStances(bool spins)
     {
-        return new[] { Stance("Idle", false), Stance("Slash", true, 0.3f, 0.6f), Stance("SlashVertical", true, 0.3f, 0.8f), Stance("Spin", true, 0.3f, 0.5f, true) };
+        var stances = new[] { Stance("Idle", false), Stance("Slash", true, 0.3f, 0.6f), Stance("SlashVertical", true, 0.3f, 0.8f) };
+        return spins ? stances.Append(Stance("Spin", true, 0.3f, 0.5f, true)).ToArray() : stances;
     }
 
     static GameObject Bomb()
@@ -646,12 +647,12 @@ public static partial class Scenes
         bandit.gameObject.Add<StoryEvent>(e => { e.storyID = "BanditDown"; e.type = StoryEvent.EventType.OnDeath; e.flagSet = "BANDIT_DOWN"; e.interactPoints = new Vector2[0]; });
 
         var bosses = Go("Bosses", level).transform;
-        BossFighter<BossArmor>("Armor", bosses, new Vector3(40, 30));
-        BossFighter<BossBombs>("Bomber", bosses, new Vector3(50, 30), b => b.bombPrefab = Bomb().GetComponent<Bomb>());
+        BossFighter<BossArmor>("Armor", bosses, new Vector3(40, 30), false);
+        BossFighter<BossBombs>("Bomber", bosses, new Vector3(50, 30), false, b => b.bombPrefab = Bomb().GetComponent<Bomb>());
         var counter = Stance("Counter", true, 0.1f, 0.5f);
-        BossFighter<BossDKatana>("TwinBlade", bosses, new Vector3(60, 30), b => b.counter = counter, counter);
-        BossFighter<BossFans>("Dancer", bosses, new Vector3(70, 30), b => b.fanBoomerang = Fan());
-        var shogun = BossFighter<FinalBoss>("Shogun", bosses, new Vector3(80, 30), b => { b.flagNeeded = "CROSSED_BRIDGE"; b.attackIndexAfterRun = 2; });
+        BossFighter<BossDKatana>("TwinBlade", bosses, new Vector3(60, 30), true, b => b.counter = counter, counter);
+        BossFighter<BossFans>("Dancer", bosses, new Vector3(70, 30), true, b => b.fanBoomerang = Fan());
+        var shogun = BossFighter<FinalBoss>("Shogun", bosses, new Vector3(80, 30), true, b => { b.flagNeeded = "CROSSED_BRIDGE"; b.attackIndexAfterRun = 2; });
         shogun.gameObject.Add<StoryEvent>(e => { e.storyID = "Finale"; e.type = StoryEvent.EventType.OnDeath; e.flagNeeded = "CROSSED_BRIDGE"; e.interactPoints = new Vector2[0]; });
     }
 

@@ -141,7 +141,7 @@ public class EnemyTests
             bool fallenExecuted = false;
             int fallenRecorded = 0;
             // A fight the player loses is fought again from the start, as a player would.
-            for (int attempt = 0; attempt < 3 && (boss == null || !boss.dead); attempt++)
+            for (int attempt = 0; attempt < 3 && (boss == null || (!boss.dead && PlayerCombatant.Instance.dead)); attempt++)
             {
                 PlayTests.Exterior();
                 if (name == "Shogun")
@@ -157,6 +157,8 @@ public class EnemyTests
                 Game.Wait(1);
                 Assert.True(boss.gameObject.activeInHierarchy, name);
                 Assert.Equal("Wait", State(boss));
+                // The armor's guard-breaking special comes round once it has been about for 20 seconds.
+                if (boss is BossArmor) Game.Wait(20);
                 moves = new HashSet<string>();
                 thrown = new HashSet<string>();
                 PlayTests.PlaceBeside(boss, -boss.transform.up * 1.5f);
@@ -166,6 +168,7 @@ public class EnemyTests
             Assert.True(moves.Count + thrown.Count > 0, name);
             if (name == "Bomber") Assert.Contains("Bomb(Clone)", thrown);
             if (name == "Dancer") Assert.Contains("Fan(Clone)", thrown);
+            if (name == "Armor") Assert.Contains("guard-breaking", moves);
 
             // Fallen, it is finished by a second blow once the execution delay has passed.
             if (name == "Shogun")
@@ -213,6 +216,8 @@ public class EnemyTests
                 PlayerMovement.Instance.transform.position = boss.transform.position + (PlayerMovement.Instance.transform.position - boss.transform.position).normalized * want;
             Engine.Frame();
         }
+        // The armor swings a few times at a player standing still before the player fights back.
+        for (int i = 0; i < 240 && boss is BossArmor; i++) Engine.Frame();
         states.UnionWith(Fight(boss, seconds));
         states.UnionWith(watcher.states);
         fallenExecuted = watcher.fallenExecuted;
@@ -240,6 +245,7 @@ public class EnemyTests
             states.Add(State(boss));
             var stance = boss.GetCurrentStance();
             if (stance != "Idle" && stance != "Stop") moves.Add(stance);
+            if (boss.stances.Any(s => s.breakGuard)) moves.Add("guard-breaking");
             foreach (var o in Engine.RootObjects)
                 if (o.name == "Bomb(Clone)" || o.name == "Fan(Clone)") thrown.Add(o.name);
         }
