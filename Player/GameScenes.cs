@@ -347,8 +347,7 @@ public static partial class Scenes
         var itemLog = log.Add<ItemLog>();
 
         var pause = PausePanel(hud.transform);
-        var map = Go("Map", hud.transform, default(Vector3), true);
-        Img(map.transform, "MapPicture", "Map");
+        var map = ScrollView(hud.transform, "Map", "Map", true, "CROSSED_BRIDGE");
         var death = Go("Death", hud.transform, default(Vector3), true);
         Img(death.transform, "Shade").color = Color.black;
         Img(death.transform, "DeathTitle", "DeathTitle");

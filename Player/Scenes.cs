@@ -147,7 +147,6 @@ public static partial class Scenes
         CancelTo(Button(exit, "Yes", new Vector3(-100, 0), menu, "OnExitYes", null, "YES"), menu);
         CancelTo(Button(exit, "No", new Vector3(100, 0), menu, "OnExitNo", null, "NO"), menu);
 
-        StoryUi(canvas);
         var fade = Img(canvas, "FadeIn");
         fade.color = Color.black;
         menu.menu = main.gameObject;
@@ -277,7 +276,8 @@ public static partial class Scenes
         return panel;
     }
 
-    static GameObject ScrollView(Transform parent, string name, string picture, bool zoom)
+    /// <summary>A picture in a scroll view; with a flag, the view starts at its far corner once the flag is set.</summary>
+    static GameObject ScrollView(Transform parent, string name, string picture, bool zoom, string flag = null)
     {
         var go = Go(name, parent, new Vector3(200, 0), true);
         go.Add<ScrollRect>();
@@ -293,7 +293,7 @@ public static partial class Scenes
             s.speed = 400;
             s.useZoom = zoom;
             s.usePivot = zoom;
-            s.flagScrolls.Add(new ScrollViewControl.FlagScroll { flag = "CROSSED_BRIDGE", pivot = new Vector2(1, 1) });
+            if (flag != null) s.flagScrolls.Add(new ScrollViewControl.FlagScroll { flag = flag, pivot = new Vector2(1, 1) });
         });
         go.SetActive(false);
         return go;

@@ -100,7 +100,7 @@ public class MenuPanelTests
     }
 
     [Fact]
-    public void GalleryCancelClosesTheSubPanelThenLeavesAndTheFlaggedViewPansAndZooms()
+    public void GalleryCancelClosesTheSubPanelThenLeavesAndTheExtraViewPansAndZooms()
     {
         Game.Start("MainMenu");
         Game.Wait(0.3f);

@@ -63,10 +63,21 @@ public class PauseTests
         Game.Wait(0.3f);
         Assert.False(Active("HUD/Pause"));
         Assert.Equal(1f, Time.timeScale);
+        // Past the bridge, the map opens at that flag's corner, and pans and zooms while the game stands still.
+        PlayTests.PlaceBeside(PlayTests.GameObjectNamed("BridgeFlag").transform, Vector3.zero);
         Game.Tap(KeyCode.M);
         Game.Wait(0.2f);
         Assert.True(Active("HUD/Map"));
         Assert.Equal(0f, Time.timeScale);
+        var content = (RectTransform)Game.Find("Map/Viewport/Content").transform;
+        Assert.Equal(new Vector2(0.75f, 0.75f), content.pivot);
+        Engine.SetKey(KeyCode.A, true);
+        Game.Wait(0.3f);
+        Engine.SetKey(KeyCode.A, false);
+        Engine.SetScroll(new Vector2(0, 1));
+        Game.Wait(0.1f);
+        Assert.True(content.pivot.x < 0.75f);
+        Assert.True(content.localScale.x > 1);
         Game.Tap(KeyCode.M);
         Game.Wait(0.2f);
         Assert.False(Active("HUD/Map"));
