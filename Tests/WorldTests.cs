@@ -294,6 +294,10 @@ public class WorldTests
         Assert.Equal(9.6f, Named("Vignette").transform.localScale.x, 3);
         var leaves = Named("Leaves").GetComponent<ParticleSystem>();
         Assert.True(leaves.isPlaying);
+        // Just past the top of the view, within the camera's widened culling, they still count as seen.
+        PlayerMovement.Instance.transform.position = new Vector3(10, 17);
+        Game.Wait(0.2f);
+        Assert.True(leaves.isPlaying);
         PlayerMovement.Instance.transform.position = new Vector3(40, 40);
         Game.Wait(0.2f);
         Assert.False(leaves.isPlaying);

@@ -332,8 +332,10 @@ namespace UnityEngine
 
         internal bool Sees(Vector3 p)
         {
+            // The view's half extents come from the projection in force, as OnPreCull may have set it.
             var c = transform.position;
-            return Mathf.Abs(p.x - c.x) <= orthographicSize * aspect + 0.5f && Mathf.Abs(p.y - c.y) <= orthographicSize + 0.5f;
+            var m = projectionMatrix;
+            return Mathf.Abs(p.x - c.x) <= 1 / m.m00 + 0.5f && Mathf.Abs(p.y - c.y) <= 1 / m.m11 + 0.5f;
         }
 
         /// <summary>Runs the camera's render callbacks; the picture is its target cleared to black.</summary>
@@ -358,11 +360,13 @@ namespace UnityEngine
             s_Cameras.RemoveAll(c => c.m_Destroyed);
             s_Renderers.RemoveAll(r => r.m_Destroyed);
             var cam = main;
-            foreach (var r in s_Renderers.ToArray()) r.UpdateVisibility(cam);
+            if (cam == null) foreach (var r in s_Renderers.ToArray()) r.UpdateVisibility(null);
             foreach (var c in s_Cameras.ToArray())
                 if (c.isActiveAndEnabled)
                 {
                     c.gameObject.SendMessage("OnPreCull");
+                    // Visibility is decided between OnPreCull and OnPreRender, as Unity culls there.
+                    if (c == cam) foreach (var r in s_Renderers.ToArray()) r.UpdateVisibility(cam);
                     c.gameObject.SendMessage("OnPreRender");
                     foreach (var mb in c.GetComponents<MonoBehaviour>())
                         if (mb.enabled && Messages.Find(mb.GetType(), "OnRenderImage") != null)
