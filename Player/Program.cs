@@ -92,7 +92,7 @@ public static class Program
             case MeshRenderer mr: return Material(mr.sharedMaterial);
             case UnityEngine.UI.Slider s: return " slider=" + s.value.ToString("0.##", CultureInfo.InvariantCulture);
             case UnityEngine.UI.Toggle tg: return " toggle=" + tg.isOn;
-            case UnityEngine.UI.ScrollRect sv: return " view pivot=" + sv.content.pivot + " zoom=" + sv.content.localScale.x.ToString("0.##", CultureInfo.InvariantCulture);
+            case UnityEngine.UI.ScrollRect sv when sv.content != null: return " view pivot=" + sv.content.pivot + " zoom=" + sv.content.localScale.x.ToString("0.##", CultureInfo.InvariantCulture);
             case UnityEngine.UI.Dropdown dd:
                 return " dropdown=" + (dd.options.Count > 0 ? dd.options[dd.value].text : "") + (dd.expanded ? " open at " + dd.options[dd.highlighted].text : "");
             default: return "";
