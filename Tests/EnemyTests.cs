@@ -140,8 +140,9 @@ public class EnemyTests
             HashSet<string> states = null, moves = null, thrown = null;
             bool fallenExecuted = false;
             int fallenRecorded = 0;
-            // A fight the player loses is fought again from the start, as a player would.
-            for (int attempt = 0; attempt < 3 && (boss == null || (!boss.dead && PlayerCombatant.Instance.dead)); attempt++)
+            // A fight the player loses is fought again from the start, as a player would; not one
+            // where the boss stays in one attack.
+            for (int attempt = 0; attempt < 3 && (boss == null || (!boss.dead && !moves.Any(m => m.StartsWith("held ")))); attempt++)
             {
                 PlayTests.Exterior();
                 if (name == "Shogun")
@@ -164,7 +165,7 @@ public class EnemyTests
                 PlayTests.PlaceBeside(boss, -boss.transform.up * 1.5f);
                 states = FightWatching(boss, 90, moves, thrown, out fallenExecuted, out fallenRecorded);
             }
-            Assert.True(boss.dead, name + ": " + string.Join(",", states) + " player " + PlayerCombatant.Instance.Health + " boss " + boss.Health);
+            Assert.True(boss.dead, name + ": " + string.Join(",", states.Concat(moves)) + " player " + PlayerCombatant.Instance.Health + " boss " + boss.Health);
             Assert.True(moves.Count + thrown.Count > 0, name);
             if (name == "Bomber") Assert.Contains("Bomb(Clone)", thrown);
             if (name == "Dancer") Assert.Contains("Fan(Clone)", thrown);
@@ -233,6 +234,8 @@ public class EnemyTests
         public HashSet<string> moves, thrown, states = new HashSet<string>();
         public bool fallen, fallenExecuted;
         public int fallenRecorded;
+        float held;
+        string lastStance;
 
         void LateUpdate()
         {
@@ -245,6 +248,9 @@ public class EnemyTests
             states.Add(State(boss));
             var stance = boss.GetCurrentStance();
             if (stance != "Idle" && stance != "Stop") moves.Add(stance);
+            held = !boss.dead && stance == lastStance && stance != "Idle" ? held + Time.deltaTime : 0;
+            lastStance = stance;
+            if (held > 20) moves.Add("held " + stance);
             if (boss.stances.Any(s => s.breakGuard)) moves.Add("guard-breaking");
             foreach (var o in Engine.RootObjects)
                 if (o.name == "Bomb(Clone)" || o.name == "Fan(Clone)") thrown.Add(o.name);
