@@ -669,7 +669,7 @@ public static partial class Scenes
         wall.layer = Layer("DynamicShadows");
         Collider<BoxCollider2D>(wall, false, new Vector2(0.2f, 4));
         Event("Scroll", level, new Vector3(5, 6), "Scroll", StoryEvent.EventType.OnInteract, new Vector2(1, 1), "READ_SCROLL");
-        Fighter<EnemyMelee>("Guard", level, new Vector3(9, 6), MeleeStances());
+        Fighter<EnemyMelee>("Guard", level, new Vector3(9, 6), MeleeStances(), g => g.patrolRadius = 0);
         var save = Go("SavePoint", level, new Vector3(2, 6));
         Collider<BoxCollider2D>(save, true, new Vector2(1, 1));
         save.Add<SavePoint>(s => s.interactPoints = new[] { new Vector2(0, -0.5f) });

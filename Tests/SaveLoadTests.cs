@@ -122,7 +122,6 @@ public class SaveLoadTests
             ItemTests.PickUp("BandageDrop(Clone)");
             WorldTests.Interact("HouseEntrance", new Vector3(0, 0.5f));
             Game.Wait(1.5f);
-            PlayTests.GameObjectNamed("Guard").SetActive(false);
             WorldTests.Interact("HouseExit", new Vector3(0, 0.5f));
             Game.Wait(1.5f);
             Assert.Equal(Scenes.Exterior, Game.Scene);

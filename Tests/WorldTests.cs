@@ -83,8 +83,6 @@ public class WorldTests
         Assert.Equal(1, PlayerCombatant.Instance.inventory.GetQuantity("POTION"));
         Assert.Equal(health, PlayerCombatant.Instance.Health);
         Assert.True(DayNight.Instance.isNight);
-        // The guard's patrol may bring it into a fight, which bars interacting; not this test's matter.
-        Named("Guard").SetActive(false);
         Game.Wait(1.5f);
         Interact("HouseExit", new Vector3(0, 0.5f));
         Game.Wait(1.5f);
