@@ -128,7 +128,103 @@ public class EnemyTests
                 states.Add(State(archer));
             }
             Assert.Contains("Flee", states);
+
+            // Walled in as it flees, it shoots from its corner, and takes up its distance again
+            // once the player walks off.
+            foreach (var side in new[] { Vector3.up, Vector3.down, Vector3.left, Vector3.right })
+                Build.Go("Wall", null, archer.transform.position + side * 0.8f).Add<BoxCollider2D>(b => b.size = side.x == 0 ? new Vector2(1.7f, 0.4f) : new Vector2(0.4f, 1.7f));
+            for (int i = 0; i < 300 && State(archer) != "Cornered"; i++)
+            {
+                PlayTests.PlaceBeside(archer, new Vector3(0, -0.4f));
+                Engine.Frame();
+            }
+            Assert.Equal("Cornered", State(archer));
+            PlayerMovement.Instance.transform.position = archer.transform.position + new Vector3(0, -4);
+            Game.Wait(1);
+            Assert.NotEqual("Cornered", State(archer));
         });
+    }
+
+    [Fact]
+    public void AFighterWithASingleAttackStanceAttacksAgain()
+    {
+        foreach (var name in new[] { "Bandit", "Armor" })
+        {
+            PlayTests.Exterior();
+            var fighter = Enemy(name);
+            fighter.stances = fighter.stances.Where(s => !s.isAnAttack || s.name == "Slash").ToArray();
+            int swings = 0;
+            Game.WithoutHanging(() =>
+            {
+                string last = "Idle";
+                for (int i = 0; i < 3600 && swings < 2 && !PlayerCombatant.Instance.dead; i++)
+                {
+                    if (Vector3.Distance(fighter.transform.position, PlayerMovement.Instance.transform.position) > 1)
+                        PlayerMovement.Instance.transform.position = fighter.transform.position - fighter.transform.up * 0.7f;
+                    Engine.Frame();
+                    if (fighter.GetCurrentStance() == "Slash" && last != "Slash") swings++;
+                    last = fighter.GetCurrentStance();
+                }
+            });
+            Assert.Equal(2, swings);
+        }
+    }
+
+    [Fact]
+    public void TheLastBossApproachesAtNoMoreThanTwiceItsSpeed()
+    {
+        PlayTests.Exterior();
+        PlayTests.PlaceBeside(PlayTests.GameObjectNamed("BridgeFlag").transform, Vector3.zero);
+        var shogun = (Boss)Enemy("Shogun");
+        shogun.speed = 3;
+        PlayTests.PlaceBeside(shogun, -shogun.transform.up * 6);
+        float fastest = 0;
+        for (int i = 0; i < 300 && State(shogun) != "Attack"; i++)
+        {
+            Engine.Frame();
+            if (State(shogun) == "Approach") fastest = Mathf.Max(fastest, shogun.currentSpeed.magnitude);
+        }
+        Assert.InRange(fastest, 0.1f, 6.01f);
+    }
+
+    [Fact]
+    public void ABombHurtsEveryFighterInItsBlast()
+    {
+        PlayTests.Exterior();
+        var bomber = (BossBombs)Enemy("Bomber");
+        var bandit = Enemy("Bandit");
+        PlayTests.PlaceBeside(bandit, new Vector3(-0.8f, 0));
+        float health = PlayerCombatant.Instance.Health;
+        // It lands on the player, and the blast reaches the bandit beside.
+        Vector3 target = PlayerMovement.Instance.transform.position;
+        var bomb = Object.Instantiate(bomber.bombPrefab, target + new Vector3(0, 0.6f), Quaternion.identity);
+        bomb.Throw(bomber, target);
+        Game.Wait(1.5f);
+        Assert.True(Game.Played("Explosion"));
+        Assert.True(PlayerCombatant.Instance.Health < health);
+        Assert.True(bandit.Health < 100);
+    }
+
+    [Fact]
+    public void AFanDeflectedByASwingTurnsBackToItsThrower()
+    {
+        PlayTests.Exterior();
+        Game.Tap(KeyCode.Q);
+        Game.Wait(1.1f);
+        var dancer = (BossFans)Enemy("Dancer");
+        Vector3 player = PlayerMovement.Instance.transform.position;
+        Vector2 towards = ((Vector2)(player - dancer.transform.position)).normalized;
+        PlayerMovement.Instance.LookAt(-towards, true);
+        var fan = Object.Instantiate(dancer.fanBoomerang, player - (Vector3)(towards * 1.5f), Quaternion.identity).GetComponent<Boomerang>();
+        fan.Throw(dancer, Vector2.zero, towards, towards);
+        var deflected = typeof(Boomerang).GetField("deflected", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic);
+        Game.Wait(0.45f);
+        PlayTests.Gesture(new Vector2(1, 0), new Vector2(0, 1), new Vector2(-1, 0));
+        for (int i = 0; i < 60 && deflected.GetValue(fan) == null; i++) Engine.Frame();
+        Assert.NotNull(deflected.GetValue(fan));
+        float distance = Vector3.Distance(fan.transform.position, dancer.transform.position);
+        Game.Wait(0.3f);
+        Assert.True(Vector3.Distance(fan.transform.position, dancer.transform.position) < distance);
     }
 
     [Fact]

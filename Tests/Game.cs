@@ -50,6 +50,13 @@ public static class Game
 
     public static void Wait(float seconds) { Engine.Run(seconds); }
 
+    /// <summary>Plays on another thread, so that a game that hangs fails the test after a minute
+    /// instead of stopping the whole run.</summary>
+    public static void WithoutHanging(Action play)
+    {
+        Xunit.Assert.True(System.Threading.Tasks.Task.Run(play).Wait(60000), "the game hangs");
+    }
+
     public static void Tap(KeyCode key)
     {
         Engine.SetKey(key, true);

@@ -21,6 +21,17 @@ public class ItemTests
     public void PickupsAreWalkedToTakenLoggedAndAFullStackIsLeft()
     {
         PlayTests.Exterior();
+        // Near death, a pickup walked away from is out of reach all the same.
+        PlayerCombatant.Instance.Health = 0.05f;
+        PlayTests.PlaceBeside(Named("TeaDrop").transform, new Vector3(0, -0.4f));
+        PlayerMovement.Instance.transform.position = new Vector3(12, 11);
+        Game.Wait(0.2f);
+        Game.Tap(KeyCode.E);
+        Game.Wait(3);
+        Assert.NotNull(Named("TeaDrop"));
+        Assert.Empty(CombatantAI.UnitsInCombat);
+        PlayerCombatant.Instance.Health = 100;
+
         PlayTests.PlaceBeside(Named("PotionDrop").transform, new Vector3(0, -0.4f));
         Game.Wait(0.1f);
         var prompt = Engine.RootObjects.First(o => o.name == "InteractPrompt(Clone)");

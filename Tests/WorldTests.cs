@@ -169,6 +169,26 @@ public class WorldTests
         Assert.False(DayNight.Instance.isNight);
         Assert.False(assassin.activeSelf);
         Assert.True(monk.activeSelf);
+        // Shown again, or switched back on when the player comes back from afar, the monk steps
+        // with sound as it patrols.
+        bool Steps()
+        {
+            for (int i = 0; i < 900; i++)
+            {
+                Engine.Frame();
+                if (AudioManager.Instance.GetComponentsInChildren<AudioSource>().Any(s => s.clip != null && s.clip.name.EndsWith("Step") && Vector2.Distance(s.transform.position, monk.transform.position) < 0.5f))
+                    return true;
+            }
+            return false;
+        }
+        Assert.True(Steps());
+        PlayerMovement.Instance.transform.position = new Vector3(80, 30);
+        Game.Wait(0.5f);
+        Assert.False(monk.activeSelf);
+        PlayerMovement.Instance.transform.position = new Vector3(19, 10);
+        Game.Wait(0.5f);
+        Assert.True(monk.activeSelf);
+        Assert.True(Steps());
     }
 
     [Fact]
@@ -279,6 +299,9 @@ public class WorldTests
         Game.Wait(2);
         Assert.DoesNotContain(terrain.Cast<Transform>(), p => p.name == "Piece 1 7");
         Assert.Contains(terrain.Cast<Transform>(), p => p.name == "Piece 11 4");
+        // Past the map's edge there is nothing to load, and the game goes on.
+        PlayerMovement.Instance.transform.position = new Vector3(-40, 30);
+        Game.WithoutHanging(() => Game.Wait(0.5f));
     }
 
     [Fact]

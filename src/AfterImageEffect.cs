@@ -16,8 +16,8 @@ public class AfterImageEffect : MonoBehaviour {
     /// </summary>
     private List<List<SpriteRenderer>> sprites = new List<List<SpriteRenderer>>();
     /// <summary>
-    /// Holds 25 lists from Awake; ActivateEffect dequeues without checking, so more than 25 trails
-    /// at once throws on an empty queue.
+    /// Holds 25 lists from Awake; past 25 trails at once ActivateEffect makes a new list, which
+    /// joins the pool when its trail ends.
     /// </summary>
     private Queue<List<SpriteRenderer>> listPool = new Queue<List<SpriteRenderer>>();
 
@@ -83,7 +83,7 @@ public class AfterImageEffect : MonoBehaviour {
 
     public void ActivateEffect(Transform originalTr, SpriteRenderer originalSpr, float duration = 0.3f)
     {
-        List<SpriteRenderer> rends = listPool.Dequeue(); sprites.Add(rends);
+        List<SpriteRenderer> rends = listPool.Count > 0 ? listPool.Dequeue() : new List<SpriteRenderer>(); sprites.Add(rends);
         StartCoroutine(AfterImage(rends, originalTr, originalSpr, duration));
     }
 

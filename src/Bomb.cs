@@ -119,6 +119,8 @@ public class Bomb : MonoBehaviour {
                     hit.Displace(hit, ((Vector2)hit.transform.position - (Vector2)transform.position).normalized * knockback, 0.2f, 0.5f);
                     transform.position += new Vector3(rg.velocity.x, rg.velocity.y, 0) * (0.015f + Random.Range(0f, 0.015f));
                 }
+                else
+                    return;
             }
 
             Transform parent = other.transform;
@@ -137,12 +139,6 @@ public class Bomb : MonoBehaviour {
                 ParticleEffectManager.Instance.CreateEffect(ParticleEffectManager.EffectType.Blood, parent, -Vector3.forward,
                     Quaternion.LookRotation(Vector3.forward, parent.position - transform.position), true);
             }
-
-            col.enabled = false;
-            StopAllCoroutines();
-            // The first contact that passes the filter destroys the bomb, so later fighters in
-            // range may go unhit.
-            Destroy(gameObject);
         }
     }
 }

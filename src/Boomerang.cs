@@ -142,6 +142,10 @@ public class Boomerang : MonoBehaviour
                         rg.AddForce(Quaternion.Euler(0, 0, Random.Range(-45f, 45f)) * direction.normalized * speed, ForceMode2D.Impulse);
                         transform.up = -new Vector3(rg.velocity.x, rg.velocity.y, 0);
                         deflected = hit;
+                        // The flight is left, so it is not steered back onto its old path; it comes
+                        // back to the owner from here.
+                        StopAllCoroutines();
+                        StartCoroutine(ComeBack());
                         return;
                     }
                 }

@@ -391,9 +391,9 @@ public class Boss : CombatantAI
                     LookAtPlayer();
 
                     StanceInfo attack = stances[Random.Range(0, stances.Length)];
-                    // This loops until it draws an attack stance other than the previous one. It
-                    // never ends unless stances holds at least two distinct attacks.
-                    while (!attack.isAnAttack || attack == lastAttack) 
+                    // This loops until it draws an attack stance other than the previous one, unless
+                    // that one is the only attack stance.
+                    while (!attack.isAnAttack || (attack == lastAttack && System.Array.FindAll(stances, s => s.isAnAttack).Length > 1))
                         attack = stances[Random.Range(0, stances.Length)];
 
                     // The windup is included so that IsAttackFinished stays false until both the

@@ -73,7 +73,7 @@ public class BossArmor : Boss
                     LookAtPlayer();
 
                     StanceInfo attack = stances[Random.Range(0, stances.Length)];
-                    while (!attack.isAnAttack || attack == lastAttack) 
+                    while (!attack.isAnAttack || (attack == lastAttack && System.Array.FindAll(stances, s => s.isAnAttack).Length > 1))
                         attack = stances[Random.Range(0, stances.Length)];
 
                     cooldown = attack.cooldown + attack.windup;

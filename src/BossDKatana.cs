@@ -146,9 +146,9 @@ public class BossDKatana : Boss
           LookAtPlayer();
           // Choose an attack at random
           StanceInfo attack = stances[Random.Range(0, stances.Length)];
-          // This loop only ends if stances holds at least one attack other than lastAttack that is
-          // allowed right now; otherwise the frame hangs.
-          while (!attack.isAnAttack || attack == lastAttack || (attack.loops && specialAttackTime < specialAttackCooldown))
+          // This loop only ends if stances holds an attack allowed right now that is not lastAttack,
+          // or lastAttack is the only attack stance; otherwise the frame hangs.
+          while (!attack.isAnAttack || (attack == lastAttack && System.Array.FindAll(stances, s => s.isAnAttack).Length > 1) || (attack.loops && specialAttackTime < specialAttackCooldown))
           {
             attack = stances[Random.Range(0, stances.Length)];
           }

@@ -74,6 +74,7 @@ public class Combatant : MonoBehaviour
   public static float SPEED_BASE = 59.998802f;
   protected Animator animator;
   protected bool knockback;
+  int displacements;
 
   public virtual float Health
   {
@@ -178,6 +179,7 @@ public class Combatant : MonoBehaviour
 
   IEnumerator ForceDisplacement(Combatant target, Vector3 direction, float intensity, float time = 0.15f, float stunTime = 0.5f)
   {
+    int displacement = ++target.displacements;
     direction.z = 0; // Enforce it so no funny business is performed
     // Intensity becomes a per-second rate so the total push stays about the same whatever the
     // duration.
@@ -195,7 +197,8 @@ public class Combatant : MonoBehaviour
       yield return null;
     }
     yield return new WaitForSeconds(stunTime);
-    target.knockback = false;
+    // Only the latest push clears it, so an earlier one ending does not cut a later stun short.
+    if (displacement == target.displacements) target.knockback = false;
     yield break;
   }
 

@@ -237,7 +237,10 @@ public class CombatantAI : Combatant
 		{
 			// A dead unit can be shown again but never goes back into UnitsActive.
 			if (!dead) AddToUnitsActive();
+			bool wasHidden = !gameObject.activeSelf;
 			gameObject.SetActive(true);
+			// Hiding stopped the steps, so a living unit shown again starts them anew.
+			if (wasHidden && !dead) StartCoroutine(StepsSound());
 		}
 	}
 
@@ -386,7 +389,7 @@ public class CombatantAI : Combatant
 		float magnitude = SteeringBehaviours2D.ToVector2(PlayerMovement.Instance.transform.position - transform.position).magnitude;
 		// Separation distance shrinks as the player gets farther: at 1 unit it is 1.5, and at 4.3
 		// or more it is 0.5.
-		float distance = 2.0f - Mathf.Max((magnitude * 0.35f), 0.5f);
+		float distance = 2.0f - Mathf.Clamp(magnitude * 0.35f, 0.5f, 1.5f);
 		Vector2 avoidance = SteeringBehaviours2D.GetGroupSeparationForce(transform, UnitsActive.GetEnumerator(), currentSpeed, 2.0f, distance);
 
 		Vector2 avoidanceDir = avoidance.normalized;
@@ -637,6 +640,8 @@ public class CombatantAI : Combatant
 		RemoveFromUnitsInCombat();
 		RemoveFromUnitsActive();
 		UnitsInactive.Remove(this);
+		if (DayNight.Instance != null) DayNight.Instance.onTimeChange -= CheckNeedToHide;
+		if (StoryManager.Instance != null) StoryManager.Instance.onFlagSet -= CheckNeedToHide;
 
 		if (dead)
 		{

@@ -21,8 +21,8 @@ public class Cutscene {
   }
 
   /// <summary>
-  /// Jumps to the final point facing along the last segment; the running walk is stopped only if
-  /// one has started.
+  /// Jumps to the final point facing along the last segment; a walk still running is stopped and
+  /// ended as a finished walk ends.
   /// </summary>
   public void Skip() {
     pm = PlayerMovement.Instance;
@@ -34,9 +34,13 @@ public class Cutscene {
       pm.LookAt(last - previous, true);
       pm.SnapToPixelPerfect();
     }
-    // step becomes positive only after a walk ends, so a first walk still running when skipped is
-    // not stopped here.
-    if(step > 0) { pm.StopCoroutine(ie); }
+    if(IsPlaying) {
+      pm.StopCoroutine(ie);
+      foreach(Animator animator in pm.animators) { animator.SetFloat("Speed", 0); }
+      pm.moving = Vector2.zero;
+      IsPlaying = false;
+      pm.GetComponent<Collider2D>().enabled = true;
+    }
   }
 
   private IEnumerator MoveTo() {
@@ -48,8 +52,8 @@ public class Cutscene {
     Vector2 look = step > 0 ? next - (SteeringBehaviours2D.ToVector2(pivot.TransformPoint(playerPos[step - 1])) + offset) : dir;
 
     Collider2D col = pm.GetComponent<Collider2D>();
-    // Collider off so the walk cannot be blocked; it is turned back on only if the walk reaches
-    // its point.
+    // Collider off so the walk cannot be blocked; it is turned back on when the walk reaches its
+    // point or is skipped.
     col.enabled = false;
 
     foreach(Animator animator in pm.animators) { animator.SetFloat("Speed", pm.speed); }

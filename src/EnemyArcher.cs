@@ -37,6 +37,7 @@ public class EnemyArcher : CombatantAI
 		// flip between states at the edge.
 		fsm.AddTransition("Flee", "Attack", () => { return !PlayerIsInRange(maxRange * 0.75f, 0.1f); });
 		fsm.AddTransition("Flee", "Cornered", () => { return SteeringBehaviours2D.IsCornered(transform, -transform.up); });
+		fsm.AddTransition("Cornered", "Attack", () => { return !PlayerIsInRange(); });
 		fsm.AddTransition("Attack", "Flee", () => { return !aiming && cooldown < 0.1f && IsAnimationFinished() && PlayerIsInRange() && !SteeringBehaviours2D.IsCornered(transform, transform.position - PlayerCombatant.Instance.transform.position); });
 		fsm.AddTransition("Attack", "Approach", () => { return !PlayerIsInRange(maxRange, 0.1f); });
 		fsm.AddTransition("Approach", "Attack", () => { return PlayerIsInRange(maxRange * 0.75f, 0.1f); });

@@ -352,9 +352,8 @@ public class EnemyMelee : CombatantAI
                 {
                     LookAtPlayer(false);
                     Combatant.StanceInfo si = stances[Random.Range(0, stances.Length)];
-                    // Never repeats the previous attack; needs at least two attack stances or this
-                    // never ends.
-                    while (!si.isAnAttack || si == lastAttack)
+                    // Never repeats the previous attack, unless it is the only attack stance.
+                    while (!si.isAnAttack || (si == lastAttack && System.Array.FindAll(stances, s => s.isAnAttack).Length > 1))
                         si = stances[Random.Range(0, stances.Length)];
 
                     cooldown = si.cooldown + si.windup;

@@ -68,7 +68,7 @@ public class FinalBoss : Boss
             currentSpeed = SteeringBehaviours2D.ApplySteeringForce(pursue + obstacleAvoidance + separation, currentSpeed, speed);
 
             // Increase speed over time
-            currentSpeed *= Mathf.Min(speed + elapsedTimeSinceLastTransition / 3f, speed * 2f);
+            currentSpeed *= Mathf.Min(1 + elapsedTimeSinceLastTransition / 3f, 2f);
         }
     }
 
@@ -139,8 +139,9 @@ public class FinalBoss : Boss
                         else
                         {
                             // Looping stances are skipped until specialAttackCooldown has passed,
-                            // so at least one other attack stance must be available.
-                            while (!si.isAnAttack || si == lastAttack || (si.loops && specialAttackTime < specialAttackCooldown))
+                            // so another attack stance must be available, or lastAttack must be the
+                            // only one.
+                            while (!si.isAnAttack || (si == lastAttack && System.Array.FindAll(stances, s => s.isAnAttack).Length > 1) || (si.loops && specialAttackTime < specialAttackCooldown))
                                 si = stances[Random.Range(0, stances.Length)];
                         }
 

@@ -147,9 +147,7 @@ public class Interactable : MonoBehaviour
 
     protected virtual void OnTriggerExit2D(Collider2D other)
     {
-        // Below this health the player keeps the object in the close set even after leaving the
-        // trigger.
-        if (other.CompareTag("Player") && PlayerCombatant.Instance.Health > 0.1f)
+        if (other.CompareTag("Player"))
         {
             CloseInteractables.Remove(this);
         }

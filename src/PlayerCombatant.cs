@@ -441,14 +441,14 @@ public class PlayerCombatant : Combatant {
   }
 
   IEnumerator StartEnergyBoost(float percentage, float time) {
-    // Waits one frame so Start-time loading sees the coroutine reference set before values change.
-    yield return null;
     lastBoostTime = time;
     lastBoostPercentage = percentage;
     float orgEnergy = maxEnergy;
     // Raises only the cap; current energy is not refilled. lastBoostTime counts down so a room
-    // change can resume what remains.
+    // change can resume what remains. The cap is raised at once, so the first Update after a room
+    // change does not clamp the loaded energy to the unboosted cap.
     maxEnergy += maxEnergy * percentage;
+    yield return null;
     while(lastBoostTime > 0) {
       lastBoostTime -= Time.deltaTime;
       yield return null;

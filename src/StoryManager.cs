@@ -204,7 +204,7 @@ public class StoryManager : MonoBehaviour
                     string insideString = sentence.Substring(startIndex, nextBreak - startIndex);
                     // Each inserted newline moves later break positions one character to the
                     // right, which is why iIn is added.
-                    for (int iIn = 0; iIn < n; iIn++)
+                    for (int iIn = 0; iIn < n && stripsAdd[iIn] < nextBreak; iIn++)
                     {
                         insideString = insideString.Insert(stripsAdd[iIn] - startIndex + iIn, "\n");
                     }
@@ -489,6 +489,7 @@ public class StoryManager : MonoBehaviour
         yield return null;
 
         nextArrow.rectTransform.position = orgPos;
+        nextArrow.gameObject.SetActive(false);
         uiText.text = string.Empty;
         gameObject.SetActive(false);
         IsEventInProgress = false;

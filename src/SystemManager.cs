@@ -184,6 +184,8 @@ public class SystemManager : MonoBehaviour
                             CombatantAI.UnitsInactive.Remove(c);
                             CombatantAI.UnitsActive.Add(c);
                             c.gameObject.SetActive(true);
+                            // Switching it off stopped its steps, so they start again with it.
+                            c.StartCoroutine(c.StepsSound());
                         }
                     if (timer.ElapsedMilliseconds > 2) // Yield is taking a lot of time, better wait
                     {

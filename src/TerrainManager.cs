@@ -244,6 +244,10 @@ public class TerrainManager : MonoBehaviour
                     }
                 }
             }
+            // One scan a frame at most, so a short or empty scan does not spin without yielding.
+            timer.Reset();
+            yield return null;
+            timer.Start();
         }
     }
     public IEnumerator AsyncPieceLoad()
