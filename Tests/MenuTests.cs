@@ -42,6 +42,15 @@ public class MenuTests
             Game.Start("MainMenu");
             Game.Wait(0.1f);
             Assert.Equal("New Game", Game.Find("NewGame/Text").GetComponent<Text>().text);
+
+            // Menu texts saved with Windows line endings, blank line included, read the same.
+            var manager = TextManager.Instance;
+            Object.Destroy(manager);
+            Game.Wait(0.1f);
+            manager.gameObject.AddComponent<TextManager>().menuTextFile = new TextAsset(manager.menuTextFile.text.Replace("\n", "\r\n") + "\r\n");
+            Game.Wait(0.1f);
+            Assert.NotEqual(manager, TextManager.Instance);
+            Assert.Equal("New Game", TextManager.Instance.GetMenuText("NEW_GAME"));
         }
         finally { CultureInfo.CurrentUICulture = culture; }
     }
@@ -53,12 +62,13 @@ public class MenuTests
         Game.Wait(0.2f);
         Assert.Equal("NewGame", Game.Selected);
         var label = Game.Find("NewGame/Text").GetComponent<Graphic>();
+        var colors = Game.Find("Menu/NewGame").GetComponent<Button>().colors;
         Game.Wait(0.3f);
-        Assert.Equal(Color.black, label.canvasRenderer.GetColor());
+        Assert.Equal(colors.selectedColor * colors.colorMultiplier, label.canvasRenderer.GetColor());
         Game.Tap(KeyCode.DownArrow);
         Assert.Equal("LoadGame", Game.Selected);
         Game.Wait(0.3f);
-        Assert.NotEqual(Color.black, label.canvasRenderer.GetColor());
+        Assert.Equal(colors.normalColor * colors.colorMultiplier, label.canvasRenderer.GetColor());
         Game.Tap(KeyCode.Return);
         Game.Wait(0.2f);
         Assert.True(Game.Find("MainMenu/Load").activeInHierarchy);
@@ -161,6 +171,13 @@ public class MenuPanelTests
         Engine.SetAxis("Axis6", 0);
         Assert.Equal("Menu right", Game.Find("List/Horizontal/Name").GetComponent<UnityEngine.UI.Text>().text);
         Assert.Equal("Axis 6 (D-Pad Horizontal)", Game.Find("List/Horizontal/Joystick").GetComponent<UnityEngine.UI.Text>().text);
+        // Joystick button 6 is not axis 6: pressing it presses no binding on that axis.
+        Engine.SetKey(KeyCode.JoystickButton6, true);
+        Engine.Frame();
+        Assert.False(InputManager.Instance.GetInputDown("Horizontal") || InputManager.Instance.GetInputDown("OBJ_R"));
+        Engine.SetKey(KeyCode.JoystickButton6, false);
+        Engine.Frame();
+        Assert.False(InputManager.Instance.GetInputUp("Horizontal") || InputManager.Instance.GetInputUp("OBJ_R"));
 
         Game.Restart("MainMenu");
         Game.Wait(0.2f);
@@ -189,7 +206,7 @@ public class MenuPanelTests
         Assert.Equal(0.8f, AudioManager.Instance.masterVolume, 3);
         Assert.Equal(0.9f, AudioManager.Instance.musicVolume, 3);
         AudioManager.Instance.audioMixer.GetFloat("MasterVol", out float db);
-        Assert.Equal(Mathf.Log(0.8f) * 20, db, 2);
+        Assert.Equal(Mathf.Log(0.8f, 10) * 20, db, 2);
         Game.Press(KeyCode.Escape);
         Assert.False(Active("Options/SoundPanel"));
         Assert.Equal("Controls", Game.Selected);
@@ -247,6 +264,24 @@ public class MenuPanelTests
         dropdown = Game.Find("GraphicsPanel/Resolution").GetComponent<UnityEngine.UI.Dropdown>();
         Assert.Equal("1600x900", dropdown.options[dropdown.value].text);
         Assert.Equal(1600, Screen.width);
+
+        // Vsync alone, with no resolution ever chosen (the screen is at the list's first size),
+        // holds on the next start too.
+        System.IO.File.Delete(conf);
+        Screen.SetResolution(1280, 720, true);
+        Game.Restart("MainMenu");
+        OpenOptions();
+        Game.Press(KeyCode.UpArrow);
+        Game.Press(KeyCode.RightArrow);
+        Game.Press(KeyCode.Return);
+        Game.Press(KeyCode.DownArrow);
+        Game.Press(KeyCode.DownArrow);
+        Game.Press(KeyCode.Return);
+        Assert.Equal(0, QualitySettings.vSyncCount);
+        Assert.Equal(-1, GraphicManager.Instance.resolution);
+        QualitySettings.vSyncCount = 1;
+        Game.Restart("MainMenu");
+        Assert.Equal(0, QualitySettings.vSyncCount);
     }
 
     [Fact]

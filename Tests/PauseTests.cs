@@ -71,6 +71,15 @@ public class PauseTests
         Assert.Equal(0f, Time.timeScale);
         var content = (RectTransform)Game.Find("Map/Viewport/Content").transform;
         Assert.Equal(new Vector2(0.75f, 0.75f), content.pivot);
+        // A drag moves the map with the pointer: 120 pixels up are a tenth of its 1200 high.
+        Engine.SetMouse(new Vector3(900, 500));
+        Engine.Frame();
+        Engine.SetKey(KeyCode.Mouse0, true);
+        Engine.SetMouse(new Vector3(900, 620));
+        Engine.Frame();
+        Engine.SetKey(KeyCode.Mouse0, false);
+        Engine.Frame();
+        Assert.Equal(0.65f, content.pivot.y, 3);
         Engine.SetKey(KeyCode.A, true);
         Game.Wait(0.3f);
         Engine.SetKey(KeyCode.A, false);
@@ -93,6 +102,16 @@ public class PauseTests
         Game.Wait(0.5f);
         Assert.Equal(0.25f, Time.timeScale);
         Game.Wait(0.6f);
+        Assert.Equal(1f, Time.timeScale);
+
+        // Ending during the portal's gameplay-only pause, it leaves time running.
+        PlayTests.PlaceBeside(PlayTests.GameObjectNamed("Portal").transform, new Vector3(0, 0.5f));
+        Game.Tap(KeyCode.E);
+        for (int i = 0; i < 120 && !SystemManager.Instance.IsPaused; i++) Engine.Frame();
+        Assert.True(SystemManager.Instance.IsPaused);
+        Program.Command("call SystemManager SlowMotion 0.25 0.2");
+        Game.Wait(2);
+        Assert.False(SystemManager.Instance.IsPaused);
         Assert.Equal(1f, Time.timeScale);
     }
 

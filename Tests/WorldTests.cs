@@ -69,15 +69,17 @@ public class WorldTests
         Assert.Equal(new Vector2(12, 8), (Vector2)PlayerMovement.Instance.transform.position);
 
         // The house door leads to the interior, keeping stats, items and the time of day; the
-        // way back finds the gate still open.
+        // way back finds the gate still open. A pickup's log still showing gives up its slot.
         ItemTests.PickUp("PotionDrop");
         Game.Wait(1);
         DayNight.Instance.SetDayNight(true);
         Game.Wait(0.1f);
         float health = PlayerCombatant.Instance.Health;
+        ItemTests.PickUp("TeaDrop");
         Interact("HouseEntrance", new Vector3(0, 0.5f));
         Game.Wait(1.5f);
         Assert.Equal(Scenes.Interior, Game.Scene);
+        Assert.DoesNotContain(ItemLog.itemLogs, l => l == null);
         Assert.Equal(new Vector2(4, 4), (Vector2)PlayerMovement.Instance.transform.position);
         Assert.Equal(0f, PlayerMovement.Instance.sprite.eulerAngles.z, 0);
         Assert.Equal(1, PlayerCombatant.Instance.inventory.GetQuantity("POTION"));

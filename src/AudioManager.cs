@@ -28,6 +28,7 @@ public class AudioManager : MonoBehaviour
 
     List<AudioSource> channels;
     List<AudioSource> freeChannels;
+    List<AudioSource> pausedChannels = new List<AudioSource>();
 
     public static AudioManager Instance
     {
@@ -113,10 +114,10 @@ public class AudioManager : MonoBehaviour
             // Index steps back after RemoveAt so the next element is not skipped.
             AudioSource ac = channels[i];
             // if the audio-channel is not playing...
-            if (!ac.isPlaying)
+            if (!ac.isPlaying && !pausedChannels.Contains(ac))
             {
-                // A paused source also reports not playing, so pausing through
-                // PauseSoundsAndAmbience can return it to the pool.
+                // A paused source also reports not playing, so the ones PauseSoundsAndAmbience
+                // paused stay out of the pool until it resumes them.
                 ac.gameObject.SetActive(false);
                 freeChannels.Add(ac);
                 channels.RemoveAt(i);
@@ -127,6 +128,7 @@ public class AudioManager : MonoBehaviour
 
     public void PauseSoundsAndAmbience(bool isPaused)
     {
+        pausedChannels = isPaused ? new List<AudioSource>(channels) : new List<AudioSource>();
         if (isPaused)
         {
             ambienceChannel.Pause();
@@ -199,8 +201,10 @@ public class AudioManager : MonoBehaviour
         if (dicMusic.ContainsKey(musicClipName))
         {
             AudioClip clip = dicMusic[musicClipName];
-            musicChannel.clip = clip;
             // Plays at once with no fade, overriding any fade still running.
+            if (musicPlay != null)
+                StopCoroutine(musicPlay);
+            musicChannel.clip = clip;
             musicChannel.volume = 1;
             musicChannel.Play();
         }
@@ -235,8 +239,9 @@ public class AudioManager : MonoBehaviour
 
     IEnumerator PlayMusicWithFade(AudioClip musicClip, float volume, float fadeIn, float fadeOut)
     {
-        // The fade-out starts at the new volume, not the channel's current one.
+        // The fade-out starts at the channel's current volume.
         float fade = fadeOut;
+        float fadeFrom = musicChannel.volume;
         // Remove current song
         if (musicChannel.clip != musicClip)
             if (musicChannel.clip != null)
@@ -245,7 +250,7 @@ public class AudioManager : MonoBehaviour
                 while (fadeOut > 0)
                 {
                     fadeOut -= Time.unscaledDeltaTime;
-                    musicChannel.volume = (volume * fadeOut / fade);
+                    musicChannel.volume = (fadeFrom * fadeOut / fade);
                     yield return null;
                 }
             }
@@ -284,6 +289,9 @@ public class AudioManager : MonoBehaviour
 
     public void PlayAmbience(string clipName)
     {
+        // A fade or temporal ambience still running would go on changing or stop the new one.
+        if (ambiencePlay != null)
+            StopCoroutine(ambiencePlay);
         if (string.IsNullOrEmpty(clipName))
         {
             // Stops immediately with no fade.
@@ -330,6 +338,7 @@ public class AudioManager : MonoBehaviour
     {
         // Unlike the music fade, the same clip skips straight to the fade-in without restarting.
         float fade = fadeOut;
+        float fadeFrom = ambienceChannel.volume;
         // Remove current song
         if (ambienceChannel.clip != ambienceClip)
         {
@@ -339,7 +348,7 @@ public class AudioManager : MonoBehaviour
                 while (fadeOut > 0)
                 {
                     fadeOut -= Time.unscaledDeltaTime;
-                    ambienceChannel.volume = (volume * fadeOut / fade);
+                    ambienceChannel.volume = (fadeFrom * fadeOut / fade);
                     yield return null;
                 }
             }
@@ -378,9 +387,8 @@ public class AudioManager : MonoBehaviour
     public void PlayTemporalAmbience(string clipName, float duration, float fadeTime = 0.5f)
     {
         PlayAmbience(clipName);
-        // Runs alongside any ambience fade; both write the channel volume and nothing stops one
-        // when the other starts.
-        StartCoroutine(TemporalAmbience(duration, fadeTime));
+        // Held as the running ambience fade, so the next ambience started stops it.
+        ambiencePlay = StartCoroutine(TemporalAmbience(duration, fadeTime));
     }
 
     IEnumerator TemporalAmbience(float duration, float fadeTime = 0.5f)
@@ -486,11 +494,11 @@ public class AudioManager : MonoBehaviour
 
     public void SetVolumes()
     {
-        // Converts a linear 0–1 slider to decibels for the mixer; 0.5 gives about -13.9, and the
-        // 0.001 floor caps silence near -138 instead of negative infinity.
-        audioMixer.SetFloat("MasterVol", Mathf.Log(Mathf.Max(masterVolume, 0.001f)) * 20);
-        audioMixer.SetFloat("MusicVol", Mathf.Log(Mathf.Max(musicVolume, 0.001f)) * 20);
-        audioMixer.SetFloat("AmbienceVol", Mathf.Log(Mathf.Max(ambienceVolume, 0.001f)) * 20);
-        audioMixer.SetFloat("SfxVol", Mathf.Log(Mathf.Max(fxVolume, 0.001f)) * 20);
+        // Converts a linear 0–1 slider to decibels for the mixer; 0.5 gives about -6, and the
+        // 0.001 floor caps silence at -60 instead of negative infinity.
+        audioMixer.SetFloat("MasterVol", Mathf.Log(Mathf.Max(masterVolume, 0.001f), 10) * 20);
+        audioMixer.SetFloat("MusicVol", Mathf.Log(Mathf.Max(musicVolume, 0.001f), 10) * 20);
+        audioMixer.SetFloat("AmbienceVol", Mathf.Log(Mathf.Max(ambienceVolume, 0.001f), 10) * 20);
+        audioMixer.SetFloat("SfxVol", Mathf.Log(Mathf.Max(fxVolume, 0.001f), 10) * 20);
     }
 }

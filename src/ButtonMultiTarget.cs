@@ -34,11 +34,14 @@ public class ButtonMultiTarget : Button
             case SelectionState.Pressed:
                 tintColor = colors.pressedColor;
                 break;
+            case SelectionState.Selected:
+                tintColor = colors.selectedColor;
+                break;
             case SelectionState.Disabled:
                 tintColor = colors.disabledColor;
                 break;
             default:
-                // Covers Selected and any unlisted state.
+                // Covers any unlisted state.
                 tintColor = Color.black;
                 break;
         }

@@ -86,11 +86,12 @@ public class GraphicManager : MonoBehaviour {
                 }
                 s.Close();
 
-                // A stored index that is out of range for this display throws here and is logged,
-                // and the resolution stays as it was.
+                // Vsync goes first, as it holds even when no resolution was chosen (-1). A stored
+                // index that is out of range for this display throws here and is logged, and the
+                // resolution stays as it was.
+                QualitySettings.vSyncCount = vSync ? 1 : 0;
                 var r = Screen.resolutions[resolution];
                 Screen.SetResolution(r.width, r.height, fullscreen);
-                QualitySettings.vSyncCount = vSync ? 1 : 0;
             }
             catch (Exception e)
             {

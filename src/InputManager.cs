@@ -249,9 +249,8 @@ public class InputManager : MonoBehaviour {
                 axis = axisState;
             }
         }
-        // The joystick button is checked even for axis bindings, so the axis index also counts as
-        // a button index here.
-        return Input.GetKeyDown(input.keyboard) || Input.GetKeyDown(JOYSTICK_NAMES[input.button]) || axis;
+        // The button index names a joystick button only for bindings that are not axes.
+        return Input.GetKeyDown(input.keyboard) || (!input.isAxis && Input.GetKeyDown(JOYSTICK_NAMES[input.button])) || axis;
     }
 
     public bool GetInputUp(string name)
@@ -271,7 +270,7 @@ public class InputManager : MonoBehaviour {
                 axis = false;
             }
         }
-        return Input.GetKeyUp(input.keyboard) || Input.GetKeyUp(JOYSTICK_NAMES[input.button]) || axis;
+        return Input.GetKeyUp(input.keyboard) || (!input.isAxis && Input.GetKeyUp(JOYSTICK_NAMES[input.button])) || axis;
     }
 
     public string GetInputLocalizedName(InputPair ip)

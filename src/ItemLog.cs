@@ -72,6 +72,12 @@ public class ItemLog : MonoBehaviour
         onFinishedAnimation?.Invoke();
     }
 
+    // A log destroyed while it shows, as on a scene change, gives up its slot.
+    void OnDestroy()
+    {
+        itemLogs.Remove(this);
+    }
+
     void LerpToPosition(bool instantly = false)
     {
         if (instantly)

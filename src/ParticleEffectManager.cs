@@ -27,6 +27,8 @@ public class ParticleEffectManager : MonoBehaviour {
         for (int i = 0; i < currentEffects.Count; i++)
         {
             var ps = currentEffects[i];
+            // An effect destroyed with the object it was placed under only leaves the list.
+            if (ps == null) { currentEffects.RemoveAt(i--); continue; }
             if (!ps.isPlaying)
             {
                 currentEffects.RemoveAt(i);

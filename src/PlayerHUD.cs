@@ -113,14 +113,14 @@ public class PlayerHUD : MonoBehaviour
         selectedItemOrgPos = selectedItem.rectTransform.anchoredPosition;
 
         objectQuantity.text = string.Empty;
+        // The slot's own sprite is the empty-slot image, taken before a selected item's icon
+        // replaces it.
+        voidImage = selectedItem.sprite;
         if (PlayerCombatant.Instance.inventory.selected != null)
         {
             selectedItem.sprite = PlayerCombatant.Instance.inventory.selected.icon;
             objectQuantity.text = PlayerCombatant.Instance.inventory.selected.Quantity.ToString();
         }
-        // Whatever sprite the slot holds here becomes the empty-slot image, so if an item is
-        // already selected its icon is taken as the empty image.
-        voidImage = selectedItem.sprite;
 
         selArrowsOrgPos = new Vector2[4];
         for (int i = 0; i < 4; i++)
@@ -508,14 +508,16 @@ public class PlayerHUD : MonoBehaviour
                 selectedItem.color = Color.clear;
                 selectedItem.rectTransform.localScale = Vector3.one;
                 objectQuantity.text = string.Empty;
+                // No new selection starts a swap animation to clear it.
+                changingObject = false;
             }
             else
             {
                 yield return new WaitForSeconds(0.1f);//Give time to go to new item
                 selectedItem.rectTransform.localScale = Vector3.one;
             }
-            // The swap animation started by the new selection takes over from here, so
-            // changingObject is left for it to reset.
+            // With a new selection, its swap animation takes over from here, so changingObject is
+            // left for it to reset.
             yield break;//Close this, for the other
         }
         objectQuantity.text = PlayerCombatant.Instance.inventory.selected.Quantity.ToString(); ;

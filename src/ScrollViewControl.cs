@@ -95,11 +95,10 @@ public class ScrollViewControl : MonoBehaviour
 
             cont.localScale = new Vector3(nextScale, nextScale, 1f);
             // Step sizes are the inverse of the scaled size so one unit of input moves the same
-            // screen distance at any zoom; y is multiplied by the aspect ratio to match x speed.
+            // screen distance at any zoom and on both axes, x over the width and y over the height.
             Vector2 size = cont.rect.size * nextScale;
-            float ratio = size.y / size.x;
             size.x = 1f / size.x;
-            size.y = (1f / size.y) * ratio;
+            size.y = 1f / size.y;
             cont.pivot += new Vector2(right * size.x * speed * Time.unscaledDeltaTime, up * size.y * speed * Time.unscaledDeltaTime);
 
             // Pivot limits keep the viewport inside the content: half the viewport as a fraction
@@ -119,9 +118,8 @@ public class ScrollViewControl : MonoBehaviour
             cont.localPosition = Vector3.zero;
             cont.pivot += translatedPos;
             Vector2 size = cont.rect.size;
-            float ratio = size.y / size.x;
             size.x = 1f / size.x;
-            size.y = (1f / size.y) * ratio;
+            size.y = 1f / size.y;
             cont.pivot += new Vector2(right * size.x * speed * Time.unscaledDeltaTime, up * size.y * speed * Time.unscaledDeltaTime);
 
             minPivot = view.rect.size * 0.5f;

@@ -45,9 +45,10 @@ public class SpriteSaver : MonoBehaviour
             if (ax > whole - sx)
             {
                 ax = 0;
-                // Each row drops by its tallest sprite plus 6 pixels of padding. Nothing checks
-                // height, so rows past the bottom make ay - sy negative.
+                // Each row drops by the previous row's tallest sprite plus 6 pixels of padding.
+                // Nothing checks height, so rows past the bottom make ay - sy negative.
                 ay -= maxY + padding;
+                maxY = 0;
             }
 
             atlas.SetPixels(ax, ay - sy, sx, sy, all[i].GetPixels());
@@ -58,6 +59,9 @@ public class SpriteSaver : MonoBehaviour
         }
 
         byte[] bytes = atlas.EncodeToPNG();
+        foreach (Texture2D t in all)
+            Destroy(t);
+        Destroy(atlas);
         // The file name uses the first sprite name up to its first underscore; a name with no
         // underscore makes Substring throw.
         File.WriteAllBytes(SystemManager.GetApplicationRootPath() + "/" + sprites[0].name.Substring(0, sprites[0].name.IndexOf("_")) + "Atlas.png", bytes);

@@ -18,6 +18,7 @@ public class SystemManager : MonoBehaviour
 
     public bool IsPaused { get { return isPaused; } }
     private bool isPaused;
+    private bool isPausedGameplayOnly;
     public double playTimeSeconds;
     private Coroutine slowMotionCall;
 
@@ -51,6 +52,7 @@ public class SystemManager : MonoBehaviour
     public void TogglePause()
     {
         isPaused = !isPaused;
+        isPausedGameplayOnly = false;
         Time.timeScale = isPaused ? 0 : 1;
         if (PlayerMovement.Instance != null)
         {
@@ -91,6 +93,7 @@ public class SystemManager : MonoBehaviour
     public void TogglePauseGameplayOnly()
     {
         isPaused = !isPaused;
+        isPausedGameplayOnly = isPaused;
 
         PlayerMovement.Instance.enabled = !isPaused;
         PlayerCombatant.Instance.enabled = !isPaused;
@@ -124,8 +127,8 @@ public class SystemManager : MonoBehaviour
             StopCoroutine(slowMotionCall);
         }
         // Restores to the pause state rather than to 1, so ending slow motion never unpauses the
-        // game.
-        Time.timeScale = isPaused ? 0 : 1;
+        // game; a gameplay-only pause keeps time running.
+        Time.timeScale = isPaused && !isPausedGameplayOnly ? 0 : 1;
     }
 
     public void SlowMotion(float timeScale, float duration)
@@ -148,7 +151,7 @@ public class SystemManager : MonoBehaviour
             yield return null;
         }
 
-        Time.timeScale = isPaused ? 0 : 1;
+        Time.timeScale = isPaused && !isPausedGameplayOnly ? 0 : 1;
     }
 
     public void Restart(float time = 2)

@@ -76,7 +76,8 @@ public class TextManager : MonoBehaviour
         menuTexts = new Dictionary<string, List<string>>();
         for (int i = 0; i < textLines.Length; i++)
         {
-            string textLine = textLines[i];
+            // A line saved with Windows line endings keeps no carriage return.
+            string textLine = textLines[i].TrimEnd('\r');
             if (textLine == string.Empty)
             {
                 continue;
