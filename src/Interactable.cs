@@ -147,7 +147,8 @@ public class Interactable : MonoBehaviour
 
     protected virtual void OnTriggerExit2D(Collider2D other)
     {
-        if (other.CompareTag("Player"))
+        // A dead player keeps the object in the close set even after leaving the trigger.
+        if (other.CompareTag("Player") && !PlayerCombatant.Instance.dead)
         {
             CloseInteractables.Remove(this);
         }

@@ -144,9 +144,9 @@ public class StoryManager : MonoBehaviour
         IsEventInProgress = true;
         gameObject.SetActive(true);
         var storyFile = Resources.Load<TextAsset>(FOLDER + id + "_" + TextManager.Instance.GetLanguageExtension()).text;
-        // Curly braces and newlines all act as separators, so a line cannot contain a brace.
-        // Pieces shorter than two characters are thrown away below.
-        var sentences = new List<string>(storyFile.Split("{}\n".ToCharArray(), System.StringSplitOptions.RemoveEmptyEntries));
+        // Curly braces and newlines (Windows ones too) all act as separators, so a line cannot
+        // contain a brace. Pieces shorter than two characters are thrown away below.
+        var sentences = new List<string>(storyFile.Split("{}\r\n".ToCharArray(), System.StringSplitOptions.RemoveEmptyEntries));
         // Check if any of the sentences are too long, and split them up if they are
         currentEvent = new List<string>();
         // Lines up to maxCharacters long are kept whole. Longer ones are cut into chunks of up to
