@@ -191,6 +191,19 @@ public class WorldTests
         Game.Wait(0.5f);
         Assert.True(monk.activeSelf);
         Assert.True(Steps());
+
+        // Fighting the player when night falls, it goes, and the fight goes with it.
+        var monkFighter = monk.GetComponent<CombatantAI>();
+        for (int i = 0; i < 600 && !CombatantAI.UnitsInCombat.Contains(monkFighter); i++)
+        {
+            PlayerMovement.Instance.transform.position = monk.transform.position - monk.transform.up * 3;
+            Engine.Frame();
+        }
+        Assert.Contains(monkFighter, CombatantAI.UnitsInCombat);
+        PlayTests.PlaceBeside(Named("NightGate").transform, Vector3.zero);
+        Game.Wait(0.2f);
+        Assert.False(monk.activeSelf);
+        Assert.DoesNotContain(monkFighter, CombatantAI.UnitsInCombat);
     }
 
     [Fact]

@@ -231,6 +231,8 @@ public class CombatantAI : Combatant
 		if (hide)
 		{
 			RemoveFromUnitsActive();
+			// A hidden unit cannot fight, so it no longer holds the player in combat.
+			RemoveFromUnitsInCombat();
 			gameObject.SetActive(false);
 		}
 		else
