@@ -211,13 +211,13 @@ public class Boss : CombatantAI
 
         animator.Play("Idle");
 
-        Vector3 vector = parentTransform.position;
+        Vector3 position = parentTransform.position;
         // The position is snapped to a 0.01 grid, for example 3.14159 becomes 3.14, and the body
         // moves to DEATH_Z.
-        vector.x = Mathf.RoundToInt(vector.x * 100) * 0.01f;
-        vector.y = Mathf.RoundToInt(vector.y * 100) * 0.01f;
-        vector.z = DEATH_Z;
-        parentTransform.position = vector;
+        position.x = Mathf.RoundToInt(position.x * 100) * 0.01f;
+        position.y = Mathf.RoundToInt(position.y * 100) * 0.01f;
+        position.z = DEATH_Z;
+        parentTransform.position = position;
 
         if (!dead)
         {
@@ -303,11 +303,11 @@ public class Boss : CombatantAI
                 SteeringBehaviours2D.GetObstacleAvoidanceForce(transform, currentSpeed, 1f, DELAY_EXECUTION) :
                 Vector2.zero;
 
-            // The separation radius shrinks as the player comes closer. At a distance of 2 or more
-            // the scale is 1 - 0.9 = 0.1, and at 0 it is 1.
-            float separationRadiusScale = 1f - Mathf.Min(SteeringBehaviours2D.ToVector2(PlayerMovement.Instance.transform.position - transform.position).magnitude * 0.5f, 0.9f);
+            // The separation weight shrinks as the player gets farther: 1 at the player, and
+            // 1 - 0.9 = 0.1 at 1.8 units or more.
+            float separationWeight = 1f - Mathf.Min(SteeringBehaviours2D.ToVector2(PlayerMovement.Instance.transform.position - transform.position).magnitude * 0.5f, 0.9f);
 
-            Vector2 separation = SteeringBehaviours2D.GetGroupSeparationForce(transform, UnitsActive.GetEnumerator(), currentSpeed, separationRadiusScale, 4f);
+            Vector2 separation = SteeringBehaviours2D.GetGroupSeparationForce(transform, UnitsActive.GetEnumerator(), currentSpeed, separationWeight, 4f);
 
             currentSpeed = SteeringBehaviours2D.ApplySteeringForce(seek + avoidance + separation, currentSpeed, speed);
         }

@@ -99,7 +99,7 @@ public class BossArmor : Boss
         // The StanceInfo is shared, so the breakGuard flag must be put back afterwards. If the
         // coroutine is stopped, for example by StopAllCoroutines on death, the restore never
         // happens and the stance keeps breaking guards.
-        bool previousCombat = attack.breakGuard;
+        bool previousBreakGuard = attack.breakGuard;
 
         // At most once per specialAttackCooldown seconds, the next attack breaks the guard. A
         // sparkle and a 0.33 second pause warn the player first.
@@ -131,7 +131,7 @@ public class BossArmor : Boss
 
         yield return new WaitForSeconds(attack.cooldown);
 
-        attack.breakGuard = previousCombat;
+        attack.breakGuard = previousBreakGuard;
     }
 
 }

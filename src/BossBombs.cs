@@ -37,11 +37,11 @@ public class BossBombs : Boss
 
         animator.Play("Idle");
 
-        Vector3 vector = parentTransform.position;
-        vector.x = Mathf.RoundToInt(vector.x * 100) * 0.01f;
-        vector.y = Mathf.RoundToInt(vector.y * 100) * 0.01f;
-        vector.z = DEATH_Z;
-        parentTransform.position = vector;
+        Vector3 position = parentTransform.position;
+        position.x = Mathf.RoundToInt(position.x * 100) * 0.01f;
+        position.y = Mathf.RoundToInt(position.y * 100) * 0.01f;
+        position.z = DEATH_Z;
+        parentTransform.position = position;
 
         int deadIndex = 0;
         dead = true;

@@ -112,11 +112,11 @@ public class BossDKatana : Boss
         Vector2 seektoTarget = SteeringBehaviours2D.GetPursueForce(transform, (currentPath.Count > 1) ? currentPath[1] : SteeringBehaviours2D.ToVector2(PlayerCombatant.Instance.transform.position), currentSpeed, PlayerMovement.Instance.moving, speed);
         // If there's an obstacle in front of us, get us away from it
         Vector2 obstacleAvoidanceForce = SteeringBehaviours2D.GetObstacleAvoidanceForce(transform, currentSpeed);
-        // Separation distance shrinks as the player gets closer: 0.4 units away gives 1 - 0.2 =
+        // Separation weight shrinks as the player gets farther: 0.4 units away gives 1 - 0.2 =
         // 0.8, and 1.8 units or more clamps to 0.1.
-        float maxDist = 1.0f - Mathf.Min((SteeringBehaviours2D.ToVector2(PlayerMovement.Instance.transform.position - transform.position).magnitude * 0.5f), 0.9f);
+        float separationWeight = 1.0f - Mathf.Min((SteeringBehaviours2D.ToVector2(PlayerMovement.Instance.transform.position - transform.position).magnitude * 0.5f), 0.9f);
         // Keep distance with the close enemies
-        Vector2 groupForce = SteeringBehaviours2D.GetGroupSeparationForce(transform, UnitsActive.GetEnumerator(), currentSpeed, maxDist, 4.0f);
+        Vector2 groupForce = SteeringBehaviours2D.GetGroupSeparationForce(transform, UnitsActive.GetEnumerator(), currentSpeed, separationWeight, 4.0f);
         currentSpeed = SteeringBehaviours2D.ApplySteeringForce(seektoTarget + obstacleAvoidanceForce + groupForce, currentSpeed, speed);
       }
       PlayRepeatedSound("SwingSmooth", 0.2f);

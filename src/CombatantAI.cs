@@ -218,12 +218,12 @@ public class CombatantAI : Combatant
 		bool isNight = DayNight.Instance.isNight;
 		// The unit is shown when its time of day matches (Both always matches) and its flag, if
 		// any, is set; otherwise it is hidden.
-		bool dayNightHide = dayNightTurn == DayNightTurn.Day && !isNight ||
+		bool dayNightShow = dayNightTurn == DayNightTurn.Day && !isNight ||
 		                    dayNightTurn == DayNightTurn.Night && isNight || dayNightTurn == DayNightTurn.Both;
 
-		bool flagHide = string.IsNullOrEmpty(flagNeeded) || StoryManager.Instance.IsFlagSet(flagNeeded);
+		bool flagShow = string.IsNullOrEmpty(flagNeeded) || StoryManager.Instance.IsFlagSet(flagNeeded);
 
-		ToggleHide(!(dayNightHide && flagHide));
+		ToggleHide(!(dayNightShow && flagShow));
 	}
 
 	public void ToggleHide(bool hide)

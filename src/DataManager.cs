@@ -124,17 +124,17 @@ public class DataManager
                     writer.Write(playerPos.y);
                     writer.Write(playerRot);
 
-                    writer.Write(pStats.a);
-                    writer.Write(pStats.b);
-                    writer.Write(pStats.e);
-                    writer.Write(pStats.h);
-                    writer.Write(pStats.k);
+                    writer.Write(pStats.arrows);
+                    writer.Write(pStats.bleed);
+                    writer.Write(pStats.energy);
+                    writer.Write(pStats.health);
+                    writer.Write(pStats.katanaDurability);
 
                     // The item count goes first so the loader knows how many Item records follow.
-                    writer.Write(pStats.its.Length);
-                    for (int i = 0; i < pStats.its.Length; i++)
+                    writer.Write(pStats.items.Length);
+                    for (int i = 0; i < pStats.items.Length; i++)
                     {
-                        pStats.its[i].Serialize(writer);
+                        pStats.items[i].Serialize(writer);
                     }
 
                     writer.Write(DayNight.Instance.isNight);
@@ -209,11 +209,11 @@ public class DataManager
                     TemporalSave("PlayerPos", new Vector2(r.ReadSingle(), r.ReadSingle()));
                     TemporalSave("PlayerRot", new Vector3(0, 0, r.ReadSingle()));
 
-                    pStats.a = r.ReadInt32();
-                    pStats.b = r.ReadSingle();
-                    pStats.e = r.ReadSingle();
-                    pStats.h = r.ReadSingle();
-                    pStats.k = r.ReadSingle();
+                    pStats.arrows = r.ReadInt32();
+                    pStats.bleed = r.ReadSingle();
+                    pStats.energy = r.ReadSingle();
+                    pStats.health = r.ReadSingle();
+                    pStats.katanaDurability = r.ReadSingle();
                     // Vector2Int.one * -1 gives (-1, -1), so no item is selected after a load.
                     pStats.selectedItem = Vector2Int.one * -1;
 
@@ -224,7 +224,7 @@ public class DataManager
                         c--;
                         pItems.Add(new Item(r));
                     }
-                    pStats.its = pItems.ToArray();
+                    pStats.items = pItems.ToArray();
                     TemporalSave("PlayerStats", pStats);
 
                     TemporalSave("DayNight", r.ReadBoolean());

@@ -22,7 +22,7 @@ public class InventoryMenu : MonoBehaviour
     private List<Item> items;
     private List<string> keys;
 
-    private PanelType pty;
+    private PanelType panelType;
     private List<Selectable> deactivatedSelects;
     public static InventoryMenu Instance { get { return instance; } }
 
@@ -77,7 +77,7 @@ public class InventoryMenu : MonoBehaviour
         {
             changeItemCooldown = 0.15f;
         }
-        switch (pty)
+        switch (panelType)
         {
             case PanelType.Consumables:
                 if (items.Count == 0)
@@ -197,7 +197,7 @@ public class InventoryMenu : MonoBehaviour
 
     public void OnConsumables()
     {
-        pty = PanelType.Consumables;
+        panelType = PanelType.Consumables;
         List<Item> temp = PlayerCombatant.Instance.inventory.GetSortedItems();
         itemIndex = 0;
         // A null list from GetSortedItems keeps the previous items.
@@ -228,7 +228,7 @@ public class InventoryMenu : MonoBehaviour
 
     public void OnObjects()
     {
-        pty = PanelType.Objects;
+        panelType = PanelType.Objects;
         itemIndex = 0;
         tutorialButton.SetActive(false);
         PlayButtonSound();
@@ -236,7 +236,7 @@ public class InventoryMenu : MonoBehaviour
 
     public void OnWeapons()
     {
-        pty = PanelType.Weapons;
+        panelType = PanelType.Weapons;
         itemIndex = 0;
         nameTitle.gameObject.SetActive(true);
         currentImg.gameObject.SetActive(true);
@@ -249,7 +249,7 @@ public class InventoryMenu : MonoBehaviour
 
     public void OnKeys()
     {
-        pty = PanelType.Keys;
+        panelType = PanelType.Keys;
         itemIndex = 0;
         nameTitle.gameObject.SetActive(true);
         tutorialButton.SetActive(false);

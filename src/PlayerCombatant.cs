@@ -632,27 +632,27 @@ public class PlayerCombatant : Combatant {
 
   //Recover stats on room changes
   public class StatsData {
-    public float h, e, b, k;
+    public float health, energy, bleed, katanaDurability;
     public float boostTime, boostPercentage;
-    public int a;
+    public int arrows;
     public Vector2Int selectedItem;
-    public Item[] its;
+    public Item[] items;
   }
 
   public StatsData GetStatsData() {
     StatsData data = new StatsData();
-    data.h = Health;
-    data.e = Energy;
-    data.b = Bleed;
-    data.k = KatanaDurability;
-    data.a = Arrows;
+    data.health = Health;
+    data.energy = Energy;
+    data.bleed = Bleed;
+    data.katanaDurability = KatanaDurability;
+    data.arrows = Arrows;
     data.boostPercentage = lastBoostPercentage;
     data.boostTime = lastBoostTime;
 
     data.selectedItem = inventory.GetSelectedIndex();
-    data.its = new Item[inventory.items.Count];
-    for(int i = 0; i < data.its.Length; i++) {
-      data.its[i] = inventory.items[i].Clone();
+    data.items = new Item[inventory.items.Count];
+    for(int i = 0; i < data.items.Length; i++) {
+      data.items[i] = inventory.items[i].Clone();
     }
 
     return data;
@@ -668,13 +668,13 @@ public class PlayerCombatant : Combatant {
       StatsData sd = data as StatsData;
       // Writes the fields directly, skipping the setters so no cooldowns, clamps or heartbeat
       // audio are triggered.
-      health = sd.h;
-      energy = sd.e;
-      bleed = sd.b;
-      katanaDur = sd.k;
-      arrows = sd.a;
+      health = sd.health;
+      energy = sd.energy;
+      bleed = sd.bleed;
+      katanaDur = sd.katanaDurability;
+      arrows = sd.arrows;
 
-      foreach(Item i in sd.its) { inventory.AddItem(i.Clone()); }
+      foreach(Item i in sd.items) { inventory.AddItem(i.Clone()); }
       // A negative x means nothing was selected.
       if(sd.selectedItem.x >= 0) {
         inventory.Select((ItemType)sd.selectedItem.x, sd.selectedItem.y);
