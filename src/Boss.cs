@@ -300,7 +300,7 @@ public class Boss : CombatantAI
             // Obstacle avoidance is used only when the path has no next waypoint. In that case the
             // boss heads straight at the player.
             Vector2 avoidance = currentPath.Count < 2 ?
-                SteeringBehaviours2D.GetObstacleAvoidanceForce(transform, currentSpeed, 1f, DELAY_EXECUTION) :
+                SteeringBehaviours2D.GetObstacleAvoidanceForce(transform, currentSpeed, 1f, 1.5f) :
                 Vector2.zero;
 
             // The separation weight shrinks as the player gets farther: 1 at the player, and

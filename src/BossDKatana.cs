@@ -178,7 +178,7 @@ public class BossDKatana : Boss
     // units.
     if (!HasTimePassed(1.0f) || Vector2.Distance(transform.position, PlayerCombatant.Instance.transform.position) < 2.0f) // Escape the player
     {
-      currentPath = NavMesh2D.GetFleePath(transform.position, PlayerCombatant.Instance.transform.position, 2e0f);
+      currentPath = NavMesh2D.GetFleePath(transform.position, PlayerCombatant.Instance.transform.position, 2.0f);
       Vector2 seektoTarget = SteeringBehaviours2D.GetFleeForce(transform, PlayerCombatant.Instance.transform.position, currentSpeed, PlayerMovement.Instance.moving, speed);
       // If there's an obstacle in front of us, get us away from it
       Vector2 obstacleAvoidanceForce = SteeringBehaviours2D.GetObstacleAvoidanceForce(transform, currentSpeed);

@@ -87,7 +87,7 @@ public class DataManager
     {
         // DateTime.ToBinary gives a long number, so two saves made at different ticks get
         // different file names.
-        string localPath = SystemManager.GetApplicationRootPath() + "/Saves/" + "Save" + DateTime.Now.ToBinary() + EXT;
+        string localPath = SystemManager.GetApplicationRootPath() + PATH + "Save" + DateTime.Now.ToBinary() + EXT;
         SaveGame(localPath);
     }
 
@@ -227,7 +227,7 @@ public class DataManager
                     pStats.items = pItems.ToArray();
                     TemporalSave("PlayerStats", pStats);
 
-                    TemporalSave("DayNight", r.ReadBoolean());
+                    TemporalSave(DayNight.DAYNIGHT, r.ReadBoolean());
 
                     c = r.ReadInt32();
                     Dictionary<long, EnemiesData> newDeadEnemies = EnemiesDead;

@@ -84,10 +84,10 @@ public class InputManager : MonoBehaviour {
         }
 
         KeyCode keyCodeDown = GetKeyCodeDown();
-        // Key codes 330 to 349 are taken as gamepad buttons. A mouse click or any other key
+        // Joystick buttons 0 to 19 are taken as gamepad buttons. A mouse click or any other key
         // switches back to keyboard.
-        bool isJoystickInput = (int)keyCodeDown > 329 && (int)keyCodeDown < 350;
-        if (Input.GetMouseButton(0) || Input.GetMouseButton(1) || (!isJoystickInput && keyCodeDown > 0))
+        bool isJoystickInput = keyCodeDown >= KeyCode.JoystickButton0 && keyCodeDown <= KeyCode.JoystickButton19;
+        if (Input.GetMouseButton(0) || Input.GetMouseButton(1) || (!isJoystickInput && keyCodeDown != KeyCode.None))
             IsUsingGamepad = false;
         else if (isJoystickInput || GetAxisUsed() > -1)
             IsUsingGamepad = true;
@@ -340,7 +340,7 @@ public class InputManager : MonoBehaviour {
                 return item;
             }
         }
-        return 0;
+        return KeyCode.None;
     }
 
     public static int GetAxisUsed()

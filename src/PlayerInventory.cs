@@ -136,7 +136,7 @@ public class PlayerInventory
 
             // Jumps to the nearest non-empty type in that direction, or keeps the current type
             // when there is none.
-            for (int i = typeI + typeDelta; i < 3 && i >= 0; i += typeDelta)
+            for (int i = typeI + typeDelta; i < itemsSorted.Length && i >= 0; i += typeDelta)
             {
                 if (itemsSorted[i].Count > 0)
                 {
@@ -168,7 +168,7 @@ public class PlayerInventory
     public Item Select(ItemType type, int index)
     {
         int typeI = (int)type;
-        int maxIndex = 3;
+        int maxIndex = itemsSorted.Length;
         // Out-of-range types are clamped into the three lists.
         typeI = Mathf.Clamp(typeI, 0, maxIndex - 1);
         List<Item> itemL = itemsSorted[typeI];

@@ -65,7 +65,7 @@ public class TeleportPlayer : InteractableLocked
     {
         DataManager.TemporalSave("PlayerPos", new Vector2(position.x, position.y));
         DataManager.TemporalSave("PlayerRot", new Vector3(0f, 0f, zRotation));
-        DataManager.TemporalSave("DayNight", DayNight.Instance.isNight);
+        DataManager.TemporalSave(DayNight.DAYNIGHT, DayNight.Instance.isNight);
         PlayerCombatant.Instance.TemporalSaveStats();
     }
 }
