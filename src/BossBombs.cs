@@ -99,7 +99,7 @@ public class BossBombs : Boss
         else LookAtPlayer();
 
         Vector2 seek;
-        seek = SteeringBehaviours2D.GetFleeForce(transform, (Vector2) PlayerCombatant.Instance.transform.position, currentSpeed, PlayerMovement.Instance.moving, speed);
+        seek = SteeringBehaviours2D.GetFleeForce(transform, PlayerCombatant.Instance.transform.position, currentSpeed, PlayerMovement.Instance.moving, speed);
 
         Vector2 avoidance = SteeringBehaviours2D.GetObstacleAvoidanceForce(transform, currentSpeed, 1, 1.5f);
         Vector2 separation = SteeringBehaviours2D.GetGroupSeparationForce(transform, UnitsActive.GetEnumerator(), currentSpeed, 2, 0.5f);

@@ -14,9 +14,7 @@ public class BossDKatana : Boss
   public override void Awake()
   {
     base.Awake();
-    fsm.AddInitialState(new FSM.State("Wait", () => {
-      return;
-    }));
+    fsm.AddInitialState(new FSM.State("Wait", () => { }));
     fsm.AddState(new FSM.State("Unsheathe", Unsheathe));
     fsm.AddState(new FSM.State("Approach", Approach));
     fsm.AddState(new FSM.State("Flee", Flee));

@@ -22,9 +22,7 @@ public class BossFans : Boss
   {
     base.Awake();
     thrownFans = new GameObject[2];
-    fsm.AddInitialState(new FSM.State("Wait", () => {
-      return;
-    }));
+    fsm.AddInitialState(new FSM.State("Wait", () => { }));
     fsm.AddState(new FSM.State("Unsheathe", Unsheathe));
     fsm.AddState(new FSM.State("Approach", Approach));
     fsm.AddState(new FSM.State("Flee", Flee));

@@ -117,7 +117,7 @@ public class DataManager
                     Vector2 playerPos = SteeringBehaviours2D.ToVector2(PlayerMovement.Instance.transform.position);
                     // The facing is stored as the sprite's z angle in degrees, which LoadGame hands
                     // to PlayerMovement.LookRotation as TeleportPlayer's angle is.
-                    float playerRot = (PlayerMovement.Instance.sprite.localRotation).eulerAngles.z;
+                    float playerRot = PlayerMovement.Instance.sprite.localRotation.eulerAngles.z;
                     PlayerCombatant.StatsData pStats = PlayerCombatant.Instance.GetStatsData();
 
                     writer.Write(playerPos.x);

@@ -22,7 +22,7 @@ public class Item
         {
             // Quantity is capped at the player's maxObjects, or unbounded when there is no player
             // yet.
-            quantity = Mathf.Clamp(value, 0, PlayerCombatant.Instance != null ? PlayerCombatant.Instance.maxObjects : int.MaxValue); ;
+            quantity = Mathf.Clamp(value, 0, PlayerCombatant.Instance != null ? PlayerCombatant.Instance.maxObjects : int.MaxValue);
         }
     }
 
@@ -84,7 +84,7 @@ public class Item
 
         if (audio != string.Empty)
         {
-            AudioManager.Instance.PlaySound(audio, PlayerMovement.Instance.transform.position); ;
+            AudioManager.Instance.PlaySound(audio, PlayerMovement.Instance.transform.position);
         }
 
         // Removed from the inventory after the last use, which can also move the selection.

@@ -244,7 +244,7 @@ public class PlayerCombatant : Combatant {
     if(InputManager.Instance.GetInput("USE") && Instance.inventory.selected != null
       && Time.time - lastObjectUse > 0.5f && Time.time - lastObjectChange > 0.2f) {
       Instance.inventory.selected.Use();
-      lastObjectUse = Time.time; ;
+      lastObjectUse = Time.time;
     }
   }
 

@@ -520,7 +520,7 @@ public class PlayerHUD : MonoBehaviour
             // left for it to reset.
             yield break;//Close this, for the other
         }
-        objectQuantity.text = PlayerCombatant.Instance.inventory.selected.Quantity.ToString(); ;
+        objectQuantity.text = PlayerCombatant.Instance.inventory.selected.Quantity.ToString();
         time = 0.1f;
 
         while (time > 0.0f)

@@ -143,7 +143,7 @@ public class PlayerMovement : MonoBehaviour
         if (InputManager.Instance.IsUsingGamepad)
             lockDir = new Vector2(Input.GetAxis("CombatX"), Input.GetAxis("CombatY"));
         else
-            lockDir = (Vector2)(Camera.main.ScreenToWorldPoint(Input.mousePosition) - transform.position);
+            lockDir = Camera.main.ScreenToWorldPoint(Input.mousePosition) - transform.position;
 
         // Sheathe
         if (!attacking && !defending && !dodging)

@@ -239,7 +239,7 @@ public class SaveLoadMenu : MonoBehaviour
             // other name, such as the new-save button's, creates a new save.
             if (int.TryParse(selectedSlot.name, out existing))
             {
-                DataManager.SaveGame(savesList[int.Parse(selectedSlot.name)].localPath);
+                DataManager.SaveGame(savesList[existing].localPath);
             }
             else
             {

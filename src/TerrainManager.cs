@@ -224,7 +224,7 @@ public class TerrainManager : MonoBehaviour
                         // while requests are pending.
                         piecesActive.Add(piece);
 
-                        List<PieceLayerData> pieceLayers = new List<PieceLayerData>();
+                        List<PieceLayerData> pieceLayers;
                         if (pathList.TryGetValue(GetPieceID(x, y), out pieceLayers))
                         {
                             for (int i = 0; i < pieceLayers.Count; i++)
