@@ -58,14 +58,14 @@ public class AudioManager : MonoBehaviour
         LoadConfiguration();
 
         // Create the channels for sound playing
-        AudioSource[] aux = GetComponents<AudioSource>();
+        AudioSource[] sources = GetComponents<AudioSource>();
         // Relies on at least two AudioSource components on this object: the first for music, the
         // second for ambience.
-        musicChannel = aux[0];
+        musicChannel = sources[0];
         musicChannel.enabled = true;
         musicChannel.clip = null;
 
-        ambienceChannel = aux[1];
+        ambienceChannel = sources[1];
 
         // Called again in Start because mixer parameters set during Awake may not take effect.
         SetVolumes();

@@ -192,15 +192,15 @@ public class BossBombs : Boss
             {
                 specialAttackTime = 0;
 
-                Vector2 dir = PlayerCombatant.Instance.transform.position;
-                Vector2 perpendicular = (dir - (Vector2) transform.position).normalized;
+                Vector2 target = PlayerCombatant.Instance.transform.position;
+                Vector2 perpendicular = (target - (Vector2) transform.position).normalized;
                 perpendicular = new Vector2(-perpendicular.y, perpendicular.x) * 2;
 
                 Bomb b = Instantiate(bombPrefab, transform.position + transform.TransformDirection(bombOffset), Quaternion.identity);
-                b.Throw(this, dir + perpendicular);
+                b.Throw(this, target + perpendicular);
 
                 b = Instantiate(bombPrefab, transform.position + transform.TransformDirection(bombOffset), Quaternion.identity);
-                b.Throw(this, dir - perpendicular);
+                b.Throw(this, target - perpendicular);
             }
 
             Bomb bomb = Instantiate(bombPrefab, transform.position + transform.TransformDirection(bombOffset), Quaternion.identity);

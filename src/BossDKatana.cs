@@ -99,7 +99,7 @@ public class BossDKatana : Boss
     if (lastAttack != null && lastAttack.loops)
     {
       // We're doing a special attack that loops and it's close to the player
-      float aux = speed;
+      float storedSpeed = speed;
       speed *= 2.0f; // Dash!
 
       if (!dodging)
@@ -120,7 +120,7 @@ public class BossDKatana : Boss
       PlayRepeatedSound("SwingSmooth", 0.2f);
 
       // speed is restored every frame, so the doubled dash speed never builds up.
-      speed = aux;
+      speed = storedSpeed;
       loopAttTime -= Time.deltaTime;
       // Loop finished, wait
       if (loopAttTime < 0.001f || PlayerCombatant.Instance.dead)

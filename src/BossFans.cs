@@ -97,7 +97,7 @@ public class BossFans : Boss
     if (lastAttack != null && lastAttack.loops)
     {
       // We're doing a special attack that loops and it's close to the player
-      float aux = speed;
+      float storedSpeed = speed;
       speed *= 2.0f; // Dash!
 
       if (!dodging)
@@ -115,7 +115,7 @@ public class BossFans : Boss
       }
       PlayRepeatedSound("SwingSmooth", 0.2f);
 
-      speed = aux;
+      speed = storedSpeed;
       loopAttTime -= Time.deltaTime;
       // Loop finished, wait
       if (loopAttTime < 0.001f)

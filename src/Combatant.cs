@@ -115,8 +115,8 @@ public class Combatant : MonoBehaviour
     Vector3 dir = enemy.transform.position - playerTransform.position;
     // A hit counts only if nothing stands between the player and the enemy along the line joining
     // them.
-    RaycastHit2D test = SteeringBehaviours2D.IsObstacleInFront(playerTransform, dir, dir.magnitude, 0.01f);
-    if (test.collider == null)
+    RaycastHit2D obstacle = SteeringBehaviours2D.IsObstacleInFront(playerTransform, dir, dir.magnitude, 0.01f);
+    if (obstacle.collider == null)
     {
       // Katana wear scales damage from 50% when blunt to 100% when intact, e.g. 30 x 1 x 1 x 0.75
       // = 22.5 at half durability.

@@ -36,14 +36,14 @@ public class InteriorVisibilityManager : MonoBehaviour {
 	/// </summary>
 	void Fade()
     {
-        float d = Time.deltaTime * 2f;
-        float dd = d * 2;
+        float fadeOutStep = Time.deltaTime * 2f;
+        float fadeInStep = fadeOutStep * 2;
 
         for (int i = 0; i < toHidden.Count; i++)
         {
             var sr = toHidden[i];
             var col = sr.color;
-            col.a = Mathf.Clamp01(sr.color.a - d);
+            col.a = Mathf.Clamp01(sr.color.a - fadeOutStep);
             sr.color = col;
         }
 
@@ -51,7 +51,7 @@ public class InteriorVisibilityManager : MonoBehaviour {
         {
             var sr = toVisible[i];
             var col = sr.color;
-            col.a = Mathf.Clamp01(sr.color.a + dd);
+            col.a = Mathf.Clamp01(sr.color.a + fadeInStep);
             sr.color = col;
         }
         

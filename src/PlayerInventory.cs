@@ -55,15 +55,15 @@ public class PlayerInventory
 
         if (rotatedInventory)
         {
-            dirs[1] = itemIndex < itemL.Count - 1 ? true : false;
-            dirs[3] = itemIndex > 0 ? true : false;
+            dirs[1] = itemIndex < itemL.Count - 1;
+            dirs[3] = itemIndex > 0;
             dirs[0] = CanChangeSideways(typeI, 1);
             dirs[2] = CanChangeSideways(typeI, -1);
         }
         else
         {
-            dirs[0] = itemIndex < itemL.Count - 1 ? true : false;
-            dirs[2] = itemIndex > 0 ? true : false;
+            dirs[0] = itemIndex < itemL.Count - 1;
+            dirs[2] = itemIndex > 0;
             dirs[1] = CanChangeSideways(typeI, 1);
             dirs[3] = CanChangeSideways(typeI, -1);
         }

@@ -287,14 +287,14 @@ public class PlayerMovement : MonoBehaviour
         }
 
         // Parameters for the animators
-        float run = Mathf.Abs(sprite.transform.InverseTransformDirection(new Vector3(dir.x, dir.y, 0)).x);
+        float dirX = Mathf.Abs(sprite.transform.InverseTransformDirection(new Vector3(dir.x, dir.y, 0)).x);
         foreach (Animator animator in animators)
         {
             animator.SetFloat("Speed", dir.magnitude);
             animator.SetBool("Sheathe", sheathe);
             animator.SetBool("Bow", bow);
             animator.SetBool("Running", running);
-            animator.SetFloat("DirX", run);
+            animator.SetFloat("DirX", dirX);
             if (interact)
                 animator.SetTrigger("Interact");
             if (startDefending)

@@ -11,7 +11,7 @@ public class SpriteSaver : MonoBehaviour
     /// </summary>
     public void SaveAtlas()
     {
-        Texture2D cat = sprites[0].texture;
+        Texture2D sheet = sprites[0].texture;
         Texture2D atlas = new Texture2D(2048, 512, TextureFormat.ARGB32, false);
         // Default Color32 is transparent black, which clears the atlas.
         Color32[] blackClear = new Color32[atlas.width * atlas.height];
@@ -26,7 +26,7 @@ public class SpriteSaver : MonoBehaviour
             int w = (int)sprite.rect.width;
             int h = (int)sprite.rect.height;
             Texture2D current = new Texture2D(w, h, TextureFormat.ARGB32, false);
-            current.SetPixels(0, 0, w, h, cat.GetPixels(x, y, w, h));
+            current.SetPixels(0, 0, w, h, sheet.GetPixels(x, y, w, h));
             current.Apply();
             all[i] = current;
         }

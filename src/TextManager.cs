@@ -84,8 +84,8 @@ public class TextManager : MonoBehaviour
             }
             int firstNext = textLine.IndexOf(NEXT);
             string ID = textLine.Substring(0, firstNext);
-            string ss = textLine.Substring(firstNext + 1);
-            menuTexts.Add(ID, new List<string>(ss.Split(NEXT)));
+            string texts = textLine.Substring(firstNext + 1);
+            menuTexts.Add(ID, new List<string>(texts.Split(NEXT)));
         }
     }
 
