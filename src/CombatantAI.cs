@@ -168,9 +168,9 @@ public class CombatantAI : Combatant
 			{
 				// Each saved drop index points into dropItems, so that array must keep its order
 				// across saves.
-				var obj = Instantiate(dropItems[droppedObjectIndex].item);
-				obj.transform.position = transform.position - Vector3.forward * 0.1f;
-				deadData.droppedObjectsRefs[droppedObjectIndex] = obj;
+				var spawnedItem = Instantiate(dropItems[droppedObjectIndex].item);
+				spawnedItem.transform.position = transform.position - Vector3.forward * 0.1f;
+				deadData.droppedObjectsRefs[droppedObjectIndex] = spawnedItem;
 			}
 
 			// The indexes are cleared once spawned and the new objects are kept in
@@ -489,10 +489,10 @@ public class CombatantAI : Combatant
 			var item = dropItems[i];
 			if (Random.value < item.probability)
 			{
-				var obj = Instantiate(item.item);
-				obj.transform.position = transform.position - Vector3.forward * 0.1f;
+				var spawnedItem = Instantiate(item.item);
+				spawnedItem.transform.position = transform.position - Vector3.forward * 0.1f;
 				// Keys are dropItems indexes, which SaveDeath stores through droppedObjectsRefs.
-				droppedItems[i] = obj;
+				droppedItems[i] = spawnedItem;
 			}
 		}
 	}

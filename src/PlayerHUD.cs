@@ -72,13 +72,11 @@ public class PlayerHUD : MonoBehaviour
 
         Instance = this;
 
-        GameObject temp = Instantiate(interactPrefab);
-        temp.SetActive(false);
-        interactsHud = temp;
+        interactsHud = Instantiate(interactPrefab);
+        interactsHud.SetActive(false);
 
-        temp = Instantiate(lockPrefab);
-        temp.SetActive(false);
-        lockHud = temp;
+        lockHud = Instantiate(lockPrefab);
+        lockHud.SetActive(false);
 
         // Eleven item logs are pooled up front, so at most eleven can be on screen at once; a
         // twelfth request logs an error instead of growing the pool.

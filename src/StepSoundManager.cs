@@ -143,8 +143,8 @@ public class StepSoundManager : MonoBehaviour
         Stream fs = new MemoryStream(savedMap.bytes);
         using (var sr = new BinaryReader(fs))
         {
-            int num = sr.ReadInt32();
-            while (map.Count < num)
+            int chunkCount = sr.ReadInt32();
+            while (map.Count < chunkCount)
             {
                 int chunkID = sr.ReadInt32();
                 int chunkSize = sr.ReadInt32();

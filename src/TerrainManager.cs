@@ -289,9 +289,9 @@ public class TerrainManager : MonoBehaviour
                             overPiece.transform.position += Vector3.forward * (-piece.layer * 0.01f);
 
                             // Every quad gets its own material copy so each keeps its own texture.
-                            var temp = new Material(mRend.sharedMaterial);
-                            temp.mainTexture = texture;
-                            mRend.sharedMaterial = temp;
+                            var material = new Material(mRend.sharedMaterial);
+                            material.mainTexture = texture;
+                            mRend.sharedMaterial = material;
 
                             // Finishes at most one quad per frame.
                             yield return null;

@@ -170,10 +170,8 @@ namespace UnityEngine.EventSystems
             {
                 if (selectedGameObject == null || !selectedGameObject.activeInHierarchy)
                 {
-                    var array = Selectable.allSelectables;
-
                     // Look for interactable
-                    foreach (var s in array)
+                    foreach (var s in Selectable.allSelectables)
                     {
                         // Only force newly selected object if in navigation mode.
                         if (s.navigation.mode != Navigation.Mode.None)
