@@ -29,6 +29,17 @@ public class SaveLoadTests
         Assert.True(Active("Load/TitleSave"));
     }
 
+    /// <summary>Hides every fighter but the bandit, so that no bystander drawn into a fight stands
+    /// between the player and the save point or the house.</summary>
+    static void OnlyTheBandit()
+    {
+        foreach (var unit in CombatantAI.UnitsActive.Concat(CombatantAI.UnitsInactive).Where(u => u.name != "Bandit").ToList())
+        {
+            unit.ToggleHide(true);
+            CombatantAI.UnitsInactive.Remove(unit);
+        }
+    }
+
     static string[] Slots()
     {
         return Game.Find("Load/Scroll View/Content").GetComponentsInChildren<Button>().Select(b => b.name).Where(n => int.TryParse(n, out _)).ToArray();
@@ -40,6 +51,7 @@ public class SaveLoadTests
         Game.Attempts(() =>
         {
             PlayTests.Exterior();
+            OnlyTheBandit();
             ItemTests.PickUp("Level/KeyDrop");
             ItemTests.PickUp("PotionDrop");
             var bandit = PlayTests.GameObjectNamed("Bandit").GetComponent<CombatantAI>();
@@ -54,6 +66,8 @@ public class SaveLoadTests
             Game.Wait(3);
             Assert.True(DayNight.Instance.isNight);
             Assert.Contains("BANDIT_DOWN", DataManager.Flags);
+            // Nightfall brings the night's fighters out.
+            OnlyTheBandit();
             Vector3 deathPlace = bandit.transform.position;
             var drop = Engine.RootObjects.First(o => o.name == "BandageDrop(Clone)");
             Assert.True(Vector2.Distance(drop.transform.position, deathPlace) < 0.2f);
@@ -113,6 +127,7 @@ public class SaveLoadTests
             Assert.True(bandit.dead);
             Assert.True(Vector2.Distance(bandit.transform.position, deathPlace) < 0.02f);
             Assert.Contains(Engine.RootObjects, o => o.name == "BandageDrop(Clone)");
+            OnlyTheBandit();
 
             // Saved again, then the drop is taken: it stays taken when the scene changes.
             OpenSaveMenu();
