@@ -17,8 +17,6 @@ public class SaveLoadTests
     /// <summary>INTERACT at the save point opens the save menu, with a fresh screenshot.</summary>
     static void OpenSaveMenu()
     {
-        // The save point is not for use in a fight; whoever is fighting the player is dealt with first.
-        for (int i = 0; i < 3 && CombatantAI.UnitsInCombat.Count > 0; i++) EnemyTests.Fight(CombatantAI.UnitsInCombat.First(), 60);
         PlayTests.PlaceBeside(PlayTests.GameObjectNamed("SavePoint").transform, new Vector3(0, -0.6f));
         for (int i = 0; i < 3 && !Active("HUD/Menus/Load"); i++)
         {
@@ -58,9 +56,7 @@ public class SaveLoadTests
             PlayerMovement.Instance.transform.position = bandit.transform.position - bandit.transform.up * 2.5f;
             EnemyTests.Fight(bandit, 60);
             Assert.True(bandit.dead);
-            // Whoever joined the fight is fought too; then the bandit's death event tells of
-            // nightfall, and it is skipped.
-            for (int i = 0; i < 3 && CombatantAI.UnitsInCombat.Count > 0; i++) EnemyTests.Fight(CombatantAI.UnitsInCombat.First(), 60);
+            // The bandit's death event tells of nightfall, and it is skipped.
             for (int i = 0; i < 300 && !StoryManager.Instance.IsEventInProgress; i++) Engine.Frame();
             Game.Tap(KeyCode.Escape);
             Game.Wait(3);
